@@ -1,0 +1,9 @@
+/// <summary>
+/// Leaderboard period filter.
+/// </summary>
+public enum GKLeaderboardTimeScope
+{
+	Today,
+	Week,
+	AllTime
+}
