@@ -89,7 +89,7 @@ public class AdMediation : MonoBehaviour
 	/// <summary>
 	/// Only one request is tracked; a new call replaces any pending callbacks.
 	/// </summary>
-	public static void ShowRewardedVideo(System.Action<string, int> onReward, System.Action onClosed, string placementName, string rewardName, int rewardAmount)
+	public static void ShowRewardedVideo(System.Action<string, int> onReward, System.Action onClosed, string placementName, string rewardName, int rewardAmount = 1)
 	{
 		Debug.LogError ("Ads---ShowRewardedVideo");
 		rewardVideoResultCallback = onReward;

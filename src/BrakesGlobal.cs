@@ -48,6 +48,7 @@ public class BrakesGlobal : Global
 		InputManager.instance = go.AddComponent<InputManager>();
 		BrakesMissions.Create();
 		BrakesReplayManager.Create();
+		BrakesLocalNotificationsService.Create();
 
 		Facebook.OnLaunch("");
 

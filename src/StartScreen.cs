@@ -94,7 +94,7 @@ public class StartScreen : MonoBehaviour
 			HUDManager.instance.GoToScreen(HUDManager.Screen.Settings);
 		});
 
-		powerupButton = landingUI.transform.Find("SettingsButton").GetComponent<Button>();
+		powerupButton = landingUI.transform.Find("PowerupButton").GetComponent<Button>();
 		powerupButton.onClick.AddListener(() =>
 		{
 			powerupButton.interactable = false;

@@ -1,0 +1,76 @@
+using System;
+using System.Globalization;
+using UnityEngine;
+
+/// <summary>
+/// The host: starts the engine stand-in, loads scene 0, runs frames and turns typed lines into input.
+/// </summary>
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		Engine.Start();
+		Engine.LoadScene(0);
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#"))
+				continue;
+			switch (words[0])
+			{
+			case "frames":
+				Engine.Frames(int.Parse(words[1]));
+				break;
+			case "tap":
+				if (!Engine.Tap(words[1]))
+					Console.WriteLine("tap: " + words[1] + " did not reach a button");
+				Engine.Frame();
+				break;
+			case "click":
+				Engine.Click(Number(words[1]), Number(words[2]));
+				Engine.Frames(2);
+				break;
+			case "key":
+				Engine.Key((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+				Engine.Frames(2);
+				break;
+			case "drag":
+				Engine.Drag(words[1], Number(words[2]), Number(words[3]));
+				Engine.Frame();
+				break;
+			case "show":
+				Engine.Show(words[1]);
+				Engine.Frame();
+				break;
+			case "hide":
+				Engine.Hide(words[1]);
+				Engine.Frame();
+				break;
+			case "intent":
+				AndroidDevice.answers["getDataString"] = words[1];
+				GameObject global = GameObject.Find("Global");
+				if (global != null)
+					global.SendMessage("OnNewIntent", "android.intent.action.VIEW");
+				Engine.Frame();
+				break;
+			case "dump":
+				Console.Write(Engine.Dump());
+				break;
+			case "quit":
+				Engine.Quit();
+				return 0;
+			default:
+				Console.WriteLine("unknown input: " + line);
+				break;
+			}
+		}
+		Engine.Quit();
+		return 0;
+	}
+
+	static float Number(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+}

@@ -1,0 +1,2 @@
+namespace stores { }
+namespace com.obtalio { }

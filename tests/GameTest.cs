@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Base of every test: a fresh engine, game statics and save folder, as a new start of the game on the device.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly string saveFolder;
+
+	protected GameTest()
+	{
+		saveFolder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saveFolder);
+		Engine.Reset();
+	}
+
+	public virtual void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(saveFolder))
+			Directory.Delete(saveFolder, true);
+	}
+
+	/// <summary>Loads scene 0 and runs the launch until the start screen has faded in.</summary>
+	protected void Launch()
+	{
+		Engine.LoadScene(0);
+		Engine.Frames(200);
+	}
+
+	protected static string TextAt(string path)
+	{
+		return Engine.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+	}
+
+	protected static bool LogHas(string part)
+	{
+		return Engine.Log.Exists(l => l.Contains(part));
+	}
+}
