@@ -22,6 +22,8 @@ public class AdMediation : MonoBehaviour
 		SupersonicInit ();
 		GalriTraUtils.THIS.acRewarded += HandleVideoRewarded;
 		GalriTraUtils.THIS.acSkipped += HandleSkippedVideo;
+		// HandleVideoClose was written but never registered; joined to the close event here.
+		GalriTraUtils.THIS.acVideoClosed += HandleVideoClose;
 	}
 	
 	/// <summary>
@@ -206,6 +208,7 @@ public class AdMediation : MonoBehaviour
 	{
 		GalriTraUtils.THIS.acRewarded -= HandleVideoRewarded;
 		GalriTraUtils.THIS.acSkipped -= HandleSkippedVideo;
+		GalriTraUtils.THIS.acVideoClosed -= HandleVideoClose;
 	}
 	
 	void HandleSkippedVideo()

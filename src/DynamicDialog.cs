@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,7 +18,7 @@ public class DynamicDialog
 	Image icon, iconSdf;
 	Button closeButton;
 	Transform buttonRoot;
-	List<Button> buttons = new List<Button>();
+	Button[] buttons;
 
 	Action<int> onResult;
 	Action[] actions;
@@ -35,9 +34,7 @@ public class DynamicDialog
 		icon = root.Get<Image>("Dialog/Icon");
 		iconSdf = root.Get<Image>("Dialog/IconSDF");
 		closeButton = root.Get<Button>("Dialog/Close");
-		closeButton.Set(() => Close(0));
 		buttonRoot = root.Find("Dialog/Buttons");
-		buttons.Add(buttonRoot.GetChild(0).GetComponent<Button>());
 	}
 
 	public void Show(string title, string text, Action<int> onResult, params string[] buttonLabels)
@@ -116,9 +113,12 @@ public class DynamicDialog
 		titleText.text = title;
 		bodyText.text = text;
 
-		while (buttons.Count < buttonCount)
-			buttons.Add(UnityEngine.Object.Instantiate(buttons[0], buttonRoot));
-		for (int i = 0; i < buttons.Count; i++)
+		// The buttons and Close are wired again on every show, since screens may share one dialog.
+		closeButton.Set(() => Close(0));
+		for (int i = buttonRoot.childCount; i < buttonCount; i++)
+			UnityEngine.Object.Instantiate(buttonRoot.GetChild(0), buttonRoot);
+		buttons = buttonRoot.GetComponentsInChildren<Button>(true);
+		for (int i = 0; i < buttons.Length; i++)
 		{
 			int result = i + resultOffset;
 			buttons[i].Set(() => Close(result));

@@ -33,6 +33,9 @@ public static class GameCenter_GPGSManager
 		Social.localUser.Authenticate(delegate(bool signedIn)
 		{
 			UserSignInComplete = true;
+			// The platform's achievement progress replaces the local one once signed in.
+			if (signedIn)
+				Achievements.Refresh();
 			if (SignedInEvent != null)
 				SignedInEvent(signedIn);
 		});

@@ -28,6 +28,8 @@ public class GenerationRules
 	}
 
 	public Dictionary<string, List<Alternative>> rules = new Dictionary<string, List<Alternative>>();
+	/// <summary>The hash of the text these rules were read from (set by FromResource).</summary>
+	public string hash;
 	private List<string> flagNames = new List<string>();
 
 	public GenerationRules(string contents)
@@ -113,7 +115,9 @@ public class GenerationRules
 
 		if (!string.IsNullOrEmpty(hash) && hash != localHash && GetContentsOfCachedRules(out cached, hash))
 			contents = cached;
-		return new GenerationRules(contents);
+		else
+			hash = localHash;
+		return new GenerationRules(contents) { hash = hash };
 	}
 
 	public static void GetContentsAndHashOfFile(string path, out string contents, out string hash)

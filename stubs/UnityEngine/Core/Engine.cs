@@ -55,6 +55,10 @@ namespace UnityEngine
 				try { ts = a.GetTypes(); } catch (ReflectionTypeLoadException e) { ts = e.Types.Where(x => x != null).ToArray(); }
 				types.AddRange(ts.Where(t => !t.ContainsGenericParameters));
 			}
+			// Each type's first initialisation runs now, while the state is intact, so that setting a
+			// field below can't start one halfway through the reset.
+			foreach (Type t in types)
+				try { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle); } catch (Exception) { }
 			foreach (Type t in types)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					if (!f.IsLiteral && !f.IsInitOnly)

@@ -65,8 +65,10 @@ namespace UnityEngine
 			return default(T);
 		}
 
+		// An Exception as the answer is thrown, as a failing Java call throws.
 		static T To<T>(object v)
 		{
+			if (v is Exception) throw (Exception)v;
 			if (v == null || v is T) return (T)v;
 			try { return (T)System.Convert.ChangeType(v, typeof(T), CultureInfo.InvariantCulture); }
 			catch (Exception) { return default(T); }

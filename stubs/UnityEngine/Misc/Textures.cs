@@ -45,7 +45,6 @@ namespace UnityEngine
 		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 		public void SetPixels(Color[] c) { Array.Copy(c, pixels, Math.Min(c.Length, pixels.Length)); }
 		public Color32[] GetPixels32() { return Array.ConvertAll(pixels, c => (Color32)c); }
-		public void SetPixels32(Color32[] c) { SetPixels(Array.ConvertAll(c, x => (Color)x)); }
 		// Raw pixel bytes of the texture's format (only RGBA32's are read into pixels); too few throw.
 		public void LoadRawTextureData(byte[] data)
 		{
