@@ -111,6 +111,7 @@ public class BundleCache
 			Debug.LogError("BundleCache: bundle " + name + " is not cached");
 			return null;
 		}
+		Debug.Log("BundleCache: loading bundle " + name);
 		return AssetBundle.LoadFromMemory(File.ReadAllBytes(path));
 	}
 
