@@ -131,8 +131,17 @@ public class BannerSystem : MonoBehaviour
 	/// <summary>
 	/// Removes every banner; callers run it again by hand before filling anew.
 	/// </summary>
+	int resetFrame = -1;
+
+	/// <summary>
+	/// Clears the banners. The game-over screen resets by hand before the engine first wakes this
+	/// object in the same frame; that second reset is skipped so the banners just added stay.
+	/// </summary>
 	public void Awake()
 	{
+		if (resetFrame == Time.frameCount)
+			return;
+		resetFrame = Time.frameCount;
 		foreach (Banner banner in banners)
 			Destroy(banner.root.gameObject);
 		banners.Clear();

@@ -372,6 +372,21 @@ public static class GameData
 	public static int GetTotalLMGCount() { return data.lmg; }
 	public static int GetTotalRocketCount() { return data.rockets; }
 
+	/// <summary>
+	/// A world map milestone's reward: amount coins, or amount of a power-up.
+	/// </summary>
+	public static void AddMilestoneReward(MapMilestone.Type type, int amount)
+	{
+		switch (type)
+		{
+			case MapMilestone.Type.Coins: data.coins += amount; break;
+			case MapMilestone.Type.Armor: data.armor += amount; break;
+			case MapMilestone.Type.Shields: data.shield += amount; break;
+			case MapMilestone.Type.LMG: data.lmg += amount; break;
+			case MapMilestone.Type.Rockets: data.rockets += amount; break;
+		}
+	}
+
 	public static bool HasPaidToRemoveAds() { return data.paidToRemoveAds; }
 	public static bool HasInAppPurchasedAnything() { return data.purchasedAnything; }
 #endregion

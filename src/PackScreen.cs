@@ -79,6 +79,8 @@ public class PackScreen : MonoBehaviour
                 case Type.Pack:
                     PurchasePacks.Pack pack = PurchasePacks.GetPackFromPackProductID(ID);
                     label = pack.title;
+                    // Mended: left null, which PackScreenItem took for an ability and showed an empty badge.
+                    specialAbility = "None";
                     // A nested pack always counts as locked, which keeps the parent bundle
                     // buyable.
                     IsUnlocked = () => false;
@@ -353,6 +355,8 @@ public class PackScreen : MonoBehaviour
     public void Show(PurchasePacks.Pack pack)
     {
         currentPack = pack;
+        // Mended: packName was looked up but never filled, so the header showed no pack title.
+        packName.text = pack.title;
 
         // Creates enough tabs for the largest pack, so any later pack can reuse them without
         // instantiating more.
@@ -400,7 +404,9 @@ public class PackScreen : MonoBehaviour
             if(produces.ContainsKey(pack.productID))
             {
                 packPrice = produces[pack.productID].priceAmountMicros;
-                buyBtn.GetComponentInChildren<Text>().text = produces[pack.productID].price;
+                // Mended: read the label through buyBtn.GetComponentInChildren, which finds nothing
+                // while the button is hidden (as it is until a price is known); priceText is that label.
+                priceText.text = produces[pack.productID].price;
             }
 
             UpdateState();

@@ -65,6 +65,8 @@ public class StartScreen : MonoBehaviour
         splashUI.SetActive(true);
 
         enterMainButton = splashUI.transform.Find("TapIcon/ControllerButton").gameObject.GetComponent<Button>();
+        // Mended: the controller's splash button had its click (EnterMain) only in the scene file, so a pad could not leave the splash.
+        enterMainButton.onClick.AddListener(EnterMain);
 
         var buttonRow = mainUI.transform;
 

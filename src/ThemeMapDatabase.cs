@@ -130,9 +130,10 @@ public class ThemeMapDatabase : ScriptableObject
 	}
 
 	/// <summary>
-	/// The map has shown everything up to the travelled total: the vehicles and costumes of the
-	/// milestones passed since the applied total, and the first vehicle and costume of each
-	/// location reached, are unlocked, and the applied total becomes the travelled total.
+	/// The map has shown everything up to the travelled total: the milestones passed since the
+	/// applied total give their coins and power-ups or unlock their vehicle or costume, the first
+	/// vehicle and costume of each location reached are unlocked, and the applied total becomes the
+	/// travelled total, so each reward lands once (the map's popups only show them).
 	/// </summary>
 	public static void ApplyDistanceUpdate()
 	{
@@ -147,6 +148,8 @@ public class ThemeMapDatabase : ScriptableObject
 				GameData.SetVehicleUnlocked(VehicleInfoSet.instance.GetIndex(m.value));
 			else if (m.type == MapMilestone.Type.Costume)
 				GameData.SetCostumeUnlocked(CostumeInfoSet.instance.GetIndex(m.value));
+			else
+				GameData.AddMilestoneReward(m.type, int.Parse(m.value));
 		}
 
 		MapLocation[] content = instance.content;

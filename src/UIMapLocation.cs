@@ -86,7 +86,7 @@ public class UIMapLocation : MonoBehaviour
 		Transform road = transform.Find("Road");
 		progressionLine = road != null ? new ProgressionLine(road) : null;
 
-		int index = Array.IndexOf(transform.parent.GetComponentsInChildren<UIMapLocation>(), this);
+		int index = Array.IndexOf(transform.parent.GetComponentsInChildren<UIMapLocation>(true), this);
 		ThemeMapDatabase.MapLocation location = ThemeMapDatabase.instance.GetAllValidLocations()[index];
 		Image icon = this.Get<Image>("Icon");
 		imagesLoading++;

@@ -204,7 +204,8 @@ public class WorldMap : MonoBehaviour
         unlockPostcard.transform.Find("Panel/Close").Get<Button>().Set(unlockPostcard.Hide);
 
         // Store tile structure for the map positions in case we change it later / have grid support built-in
-        mapLocations = scrollview.content.GetComponentsInChildren<UIMapLocation>();
+        // OpenMap runs Setup before the map is first activated, so the lookup must include inactive children (a plain one found none and First() threw).
+        mapLocations = scrollview.content.GetComponentsInChildren<UIMapLocation>(true);
         // The tap hint on the first location is only shown before the player has travelled one
         // unit.
         mapLocations.First().transform.Find("TapHint").gameObject.SetActive(GameData.GetTravelledDistanceTotal() < 1.0F);
@@ -635,7 +636,8 @@ public class WorldMap : MonoBehaviour
 
         var uiLocation = mapLocations[index];
 
-        scrollview.CenterOn(uiLocation.transform.localPosition);
+        // CenterOn takes a world position like every other call; the local position centred the wrong spot once the content had moved.
+        scrollview.CenterOn(uiLocation.transform.position);
 
         currentLocationIndex = index;
 

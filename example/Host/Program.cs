@@ -23,8 +23,9 @@ public static class Program
 				Engine.Frames(int.Parse(words[1]));
 				break;
 			case "tap":
-				if (!Engine.Tap(words[1]))
-					Console.WriteLine("tap: " + words[1] + " did not reach a button");
+				string path = line.Trim().Substring(4).Trim();
+				if (!Engine.Tap(path))
+					Console.WriteLine("tap: " + path + " did not reach a button");
 				Engine.Frame();
 				break;
 			case "click":
@@ -36,15 +37,16 @@ public static class Program
 				Engine.Frames(2);
 				break;
 			case "drag":
-				Engine.Drag(words[1], Number(words[2]), Number(words[3]));
+				int n = words.Length;
+				Engine.Drag(string.Join(" ", words, 1, n - 3), Number(words[n - 2]), Number(words[n - 1]));
 				Engine.Frame();
 				break;
 			case "show":
-				Engine.Show(words[1]);
+				Engine.Show(line.Trim().Substring(5).Trim());
 				Engine.Frame();
 				break;
 			case "hide":
-				Engine.Hide(words[1]);
+				Engine.Hide(line.Trim().Substring(5).Trim());
 				Engine.Frame();
 				break;
 			case "intent":
