@@ -115,9 +115,9 @@ public class CostumeScreen : TabSelectionScreen {
 			CostumeItemInfo[] ownedCostumes = Array.FindAll(costumes, costume => GameData.GetCostumeAvailable(costume.index));
 
 			// Themes with no owned costumes get no tab, so tab index and setID differ whenever a
-			// theme is skipped.
+			// theme is skipped; a theme's tab holds all its costumes.
 			for (int i = 0; i < ThemeMapDatabase.instance.content.Length; i++) {
-				CostumeItemInfo[] costumesOfThisSet = SortSet(Array.FindAll(ownedCostumes, costume => costume.set == i));
+				CostumeItemInfo[] costumesOfThisSet = SortSet(Array.FindAll(costumes, costume => costume.set == i));
 
 				if (Array.FindAll(costumesOfThisSet, costume => GameData.GetCostumeAvailable(costume.index)).Length > 0) {
 					costumeBookmarks.Add(new CostumeSet {

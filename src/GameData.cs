@@ -19,10 +19,14 @@ public static class GameData
 	static readonly TimeSpan PRESENT_INTERVAL = TimeSpan.FromHours(6);
 	static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
-	// The current run; not saved.
-	public static float travelledDistance;
-	public static float thrownDistance;
-	public static int coinsCollected;
+	// The current run's outcome; not saved. Setting it opens the run's session, which
+	// ApplySessionStats adds to the save once; the outcome stays readable until the next run sets it.
+	public static float travelledDistance { get { return travelled; } set { travelled = value; sessionOpen = true; } }
+	public static float thrownDistance { get { return thrown; } set { thrown = value; sessionOpen = true; } }
+	public static int coinsCollected { get { return coinsInRun; } set { coinsInRun = value; sessionOpen = true; } }
+	static float travelled, thrown;
+	static int coinsInRun;
+	static bool sessionOpen;
 
 	class SaveData
 	{
@@ -40,7 +44,6 @@ public static class GameData
 		public List<int> costumes = new List<int>();
 		public int trialVehicle = -1;
 		public int trialRunsRemaining;
-		public int vehicleBeforeTrial;
 		public int runsSinceTrialOffer;
 		public int armor, shield, lmg, rockets;
 		public long lastPresentTicks;					// UTC ticks; 0 means a present is due
@@ -112,7 +115,8 @@ public static class GameData
 	}
 
 	/// <summary>
-	/// Any purchase the store completes is remembered; the remove-ads product also stops ads.
+	/// Any purchase the store completes is remembered; a vehicle or costume bought is unlocked, the
+	/// remove-ads product stops ads.
 	/// </summary>
 	static void OnTransactionUpdate(string productIdentifier, StoreManager.SKPaymentTransactionState state)
 	{
@@ -121,6 +125,12 @@ public static class GameData
 		data.purchasedAnything = true;
 		if (productIdentifier == REMOVE_ADS_PRODUCT)
 			data.paidToRemoveAds = true;
+		int vehicle = VehicleInfoSet.instance.GetIndex(productIdentifier);
+		if (vehicle >= 0)
+			SetVehicleUnlocked(vehicle);
+		CostumeItemInfo costume = CostumeInfoSet.instance.GetCostume(productIdentifier);
+		if (costume != null)
+			SetCostumeUnlocked(costume.index);
 		Save();
 	}
 #endregion
@@ -128,10 +138,13 @@ public static class GameData
 #region Session
 	/// <summary>
 	/// Adds the run's outcome to the totals, the best distance, the trial's runs and the missions'
-	/// stats.
+	/// stats, once: a game-over screen shown again adds nothing.
 	/// </summary>
 	public static void ApplySessionStats()
 	{
+		if (!sessionOpen)
+			return;
+		sessionOpen = false;
 		SaveData d = data;
 		d.runs++;
 		d.coins += coinsCollected;
@@ -156,11 +169,13 @@ public static class GameData
 		BrakesMissions.AddStat("coins", coinsCollected);
 	}
 
+	/// <summary>
+	/// Closes the run's session, applied or not (a ghost run's is dropped); the outcome stays for the
+	/// game-over screen's labels and a later leaderboard report.
+	/// </summary>
 	public static void ResetSessionStats()
 	{
-		travelledDistance = 0f;
-		thrownDistance = 0f;
-		coinsCollected = 0;
+		sessionOpen = false;
 	}
 
 	/// <summary>
@@ -240,17 +255,23 @@ public static class GameData
 
 #region Vehicles, drivers and costumes
 	/// <summary>
-	/// Owned, or the vehicle of a trial until the trial is cleared.
+	/// Owned; the vehicle of a trial is driven but not owned.
 	/// </summary>
 	public static bool GetVehicleAvailable(int index)
 	{
-		return data.vehicles.Contains(index) || index == data.trialVehicle;
+		return data.vehicles.Contains(index);
 	}
 
+	/// <summary>
+	/// The costume that comes with the vehicle is unlocked with it.
+	/// </summary>
 	public static void SetVehicleUnlocked(int index)
 	{
 		if (!data.vehicles.Contains(index))
 			data.vehicles.Add(index);
+		CostumeItemInfo costume = VehicleInfoSet.instance.data[index].bundledCostume;
+		if (costume != null)
+			SetCostumeUnlocked(costume.index);
 	}
 
 	public static int GetVehicle() { return data.vehicle; }
@@ -309,8 +330,6 @@ public static class GameData
 	/// </summary>
 	public static void ActivateTrial(int index)
 	{
-		if (data.trialVehicle < 0)
-			data.vehicleBeforeTrial = data.vehicle;
 		data.trialVehicle = index;
 		data.trialRunsRemaining = TRIAL_RUNS;
 		data.runsSinceTrialOffer = 0;
@@ -354,15 +373,14 @@ public static class GameData
 	}
 
 	/// <summary>
-	/// Ends a finished trial; a trial vehicle still equipped and not bought gives way to the
-	/// vehicle equipped before the trial.
+	/// Ends a finished trial; a trial vehicle still equipped and not bought gives way to vehicle 0.
 	/// </summary>
 	public static void ClearTrialVehicle()
 	{
 		int trial = data.trialVehicle;
 		CancelTrial();
 		if (trial >= 0 && data.vehicle == trial && !GetVehicleAvailable(trial))
-			data.vehicle = GetVehicleAvailable(data.vehicleBeforeTrial) ? data.vehicleBeforeTrial : 0;
+			data.vehicle = 0;
 	}
 #endregion
 

@@ -40,12 +40,6 @@ public class GameManager : MonoBehaviour
 		gameOver = false;
 	}
 
-	void OnDestroy()
-	{
-		if (instance == this)
-			instance = null;
-	}
-
 	void Update()
 	{
 		// Any tap or Back leaves screenshot mode, but not the tap that entered it.

@@ -423,7 +423,9 @@ public class GameOverScreen : MonoBehaviour
 	private void Revive()
 	{
 		GameManager.reviving = true;
-		GameData.Revive(travelledDistanceLastRound + thrownDistanceLastRound);
+		// Mended: the round's distances were read from the LastRound fields, which are only recorded
+		// after the revive step, so a revived run went on from 0.
+		GameData.Revive(GameData.travelledDistance + GameData.thrownDistance);
 		forceReviveOffer = false;
 		
 		timesSinceLastRevive = 0;
@@ -478,14 +480,14 @@ public class GameOverScreen : MonoBehaviour
 		if(state == State.PopupOffer)
 		{
 			// The state is advanced before waiting, so a later pass of UpdateState resumes at
-			// Missions rather than showing the offer again.
-			state = State.Missions;
+			// Revive rather than showing the offer again. Mended: it went to Missions, which left the
+			// revive step unreachable.
+			state = State.Revive;
 			BrakesOffers.ShowAnOffer(popupRewardDialog, ShowFeedbackText, EnableInteraction);
 			while (popupRewardDialog.active || BrakesOffers.popupRewardOfferQueued)	yield return null;
 		}
 		
-		// State only becomes Revive if it was set to Revive before this pass, because the
-		// PopupOffer branch moves straight to Missions.
+		// The offer step leads here on the first pass.
 		if(state == State.Revive)
 		{
 			if(reviveAdQueued)
@@ -545,10 +547,11 @@ public class GameOverScreen : MonoBehaviour
 				GameData.Save();
 			}
 			GameData.ResetSessionStats();
-			// This overwrites any state set above. The first normal game over goes straight to
-			// Main, and Main marks the screen as enabled. Replays and later passes go through
-			// Missions.
-			state = (!wasWatchingReplay && !hasBeenEnabled) ? State.Main : State.Missions;
+			// This overwrites any state set above. The first normal game over goes on to the map
+			// step, then Missions and Main, and Main marks the screen as enabled. Replays and later
+			// passes go through Missions. Mended: the first went straight to Main, so the map step
+			// never ran.
+			state = (!wasWatchingReplay && !hasBeenEnabled) ? State.Map : State.Missions;
 		
 		if(state == State.Map)
 		{

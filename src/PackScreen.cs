@@ -149,7 +149,9 @@ public class PackScreen : MonoBehaviour
 
         packName = transform.Find("Header/Text").GetComponent<Text>();
 
-        itemsView = gameObject.GetComponentInChildren<ScrollRect>();
+        // Mended: includeInactive was missing, so Setup run early by SkinPack on the hidden screen
+        // found no ScrollRect.
+        itemsView = gameObject.GetComponentInChildren<ScrollRect>(true);
         packGrid = itemsView.content.GetComponent<GridLayoutGroup>();
 
         Transform statusTransform = transform.Find("TransactionStatus");

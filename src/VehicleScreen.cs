@@ -65,6 +65,7 @@ public class VehicleScreen : TabSelectionScreen
         // GenerateData picks the starting selection instead.
         if (vehicleSets != null)
         {
+            lastTrialVehicle = GameData.GetTrialVehicle();
             FindSetAndIndex();
             // A vehicle asked for from outside (for example by deep link) is shown once, then the
             // request is dropped so later visits show the equipped vehicle again.
@@ -119,9 +120,9 @@ public class VehicleScreen : TabSelectionScreen
         vehicleBookmarks.Clear();
 
         List<VehicleInfo> dataVehicles = new List<VehicleInfo>();
-        // Only vehicles the player can use go into the tabs, so a theme with none of them gets no
-        // tab.
-        VehicleInfo[] filteredData = Array.FindAll(dataSet.data, (VehicleInfo vehicle) => { return (GameData.GetVehicleAvailable(vehicle.index)); });
+        // Owned vehicles and those still offered go into the tabs, so a theme with none of them
+        // gets no tab.
+        VehicleInfo[] filteredData = Array.FindAll(dataSet.data, ShouldDisplayVehicle);
         {
             for (int s = 0; s < ThemeMapDatabase.instance.content.Length; s++)
             {

@@ -753,6 +753,8 @@ public class WorldMap : MonoBehaviour
             });
 
             root.Get<Button>("Panel/Options/Close").Set(this.Hide);
+            // Mended: ShowPack was never wired; the postcard's pack button opens the location's pack.
+            root.Get<Button>("Panel/Options/Pack").Set(ShowPack);
 
             contentPanel = root.Get<CanvasGroup>("Panel");
             loadingPanel = root.Get<CanvasGroup>("LoadingPanel");
