@@ -258,7 +258,7 @@ public class CostumeScreen : TabSelectionScreen {
 			CustomizationManager.instance.UpdateCoins();
 			CostumeItemInfo data = currentCostume;
 			int costumeIndex = data.index;
-			var dataId = data.GetId();
+			var dataId = data.bundledVehicle != null ? data.bundledVehicle.id : data.GetId();
 
 			itemLabel.text = data.label;
 			// Costumes past the theme list belong to the owned tab.

@@ -21,6 +21,8 @@ public class CustomizationManager : MonoBehaviour
 	public ThemeScreen themeScreen;
 	public Text coinsLabel;
 	public Button previousButton, nextButton;
+	/// <summary>The carousel: its steps move the shown screen's items as the arrows do.</summary>
+	public SnapListController swipeArea;
 
 	public State state { get; private set; }
 
@@ -30,6 +32,7 @@ public class CustomizationManager : MonoBehaviour
 		exiting = false;
 		previousButton.onClick.AddListener(() => MoveIndex(false));
 		nextButton.onClick.AddListener(() => MoveIndex(true));
+		swipeArea.onDirectionIncrement = direction => { MoveIndex(direction > 0); return true; };
 	}
 
 	/// <summary>
@@ -61,6 +64,7 @@ public class CustomizationManager : MonoBehaviour
 		screen.gameObject.SetActive(true);
 		previousButton.gameObject.SetActive(newState != State.Themes);
 		nextButton.gameObject.SetActive(newState != State.Themes);
+		swipeArea.pause = newState == State.Themes;
 		Analytics.OpenScreen(newState.ToString());
 	}
 

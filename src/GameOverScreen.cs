@@ -295,7 +295,8 @@ public class GameOverScreen : MonoBehaviour
 			RefreshButtonsForNavigation();
 		}
 		
-		if (!PopupDialog.anInstanceIsActive && Gamepad.GetButtonDown(Gamepad.Button.BACK))
+		// Mended: Back on the world map of the map step also left this screen; the map takes it.
+		if (!PopupDialog.anInstanceIsActive && !WorldMap.open && Gamepad.GetButtonDown(Gamepad.Button.BACK))
 		{
 			Restart(false);
 		}

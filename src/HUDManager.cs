@@ -61,7 +61,7 @@ public class HUDManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Switches the current screen off, then the new one on.
+	/// Switches the current screen off (and any other shown by hand), then the new one on.
 	/// </summary>
 	public void GoToScreen(Screen screen)
 	{
@@ -69,7 +69,9 @@ public class HUDManager : MonoBehaviour
 			return;
 		last = current;
 		current = screen;
-		GetScreenObject(last).SetActive(false);
+		foreach (Screen other in System.Enum.GetValues(typeof(Screen)))
+			if (other != current)
+				GetScreenObject(other).SetActive(false);
 		GetScreenObject(current).SetActive(true);
 		Analytics.OpenScreen(screen.ToString());
 	}
