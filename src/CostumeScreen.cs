@@ -112,14 +112,15 @@ public class CostumeScreen : TabSelectionScreen {
 
 			costumeBookmarks.Clear();
 			CostumeItemInfo[] costumes = costumeSet.data;
-			CostumeItemInfo[] ownedCostumes = Array.FindAll(costumes, costume => GameData.GetCostumeAvailable(costume.index));
+			// The costume asked for from outside counts as owned here, so that it has a tab to open on.
+			CostumeItemInfo[] ownedCostumes = Array.FindAll(costumes, costume => GameData.GetCostumeAvailable(costume.index) || costume.index == showThisCostume);
 
 			// Themes with no owned costumes get no tab, so tab index and setID differ whenever a
 			// theme is skipped; a theme's tab holds all its costumes.
 			for (int i = 0; i < ThemeMapDatabase.instance.content.Length; i++) {
 				CostumeItemInfo[] costumesOfThisSet = SortSet(Array.FindAll(costumes, costume => costume.set == i));
 
-				if (Array.FindAll(costumesOfThisSet, costume => GameData.GetCostumeAvailable(costume.index)).Length > 0) {
+				if (Array.FindAll(ownedCostumes, costume => costume.set == i).Length > 0) {
 					costumeBookmarks.Add(new CostumeSet {
 						name = Translation.Get(ThemeMapDatabase.instance.content[i].theme.themeUIname),
 						icon = ThemeMapDatabase.instance.content[i].theme.themeIcon,

@@ -461,7 +461,7 @@ public class StartScreen : MonoBehaviour
             // a pack name set without the flag is dropped instead of opening on a later frame.
             if(!string.IsNullOrEmpty(showThisPackOnOpen))
             {
-                if(true)
+                if(bShowPackOnOpen)
                 {
                     GoToPack(showThisPackOnOpen);
                 }
