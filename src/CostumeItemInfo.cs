@@ -3,8 +3,8 @@ using System;
 
 /// <summary>
 /// One costume of the CostumeSet data. index is its place in CostumeInfoSet.data; set is the
-/// ThemeMapDatabase content index of its theme, a value past the content for a costume outside
-/// the themes; driver is the DriverInfoSet index (0 or 1) of the driver who wears it.
+/// ThemeMapDatabase content index of its theme, the content's length for a costume outside the
+/// themes (the garage's last tab); driver is the DriverInfoSet index (0 or 1) of the driver who wears it.
 /// </summary>
 [Serializable]
 public class CostumeItemInfo

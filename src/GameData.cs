@@ -125,13 +125,36 @@ public static class GameData
 		data.purchasedAnything = true;
 		if (productIdentifier == REMOVE_ADS_PRODUCT)
 			data.paidToRemoveAds = true;
-		int vehicle = VehicleInfoSet.instance.GetIndex(productIdentifier);
+		Grant(productIdentifier);
+		Save();
+	}
+
+	/// <summary>
+	/// Gives what a bought product holds: a vehicle, a costume, a pack's contents, or a shop item's
+	/// power-ups (a mega pack gives each kind) or distance.
+	/// </summary>
+	static void Grant(string id)
+	{
+		int vehicle = VehicleInfoSet.instance.GetIndex(id);
 		if (vehicle >= 0)
 			SetVehicleUnlocked(vehicle);
-		CostumeItemInfo costume = CostumeInfoSet.instance.GetCostume(productIdentifier);
+		CostumeItemInfo costume = CostumeInfoSet.instance.GetCostume(id);
 		if (costume != null)
 			SetCostumeUnlocked(costume.index);
-		Save();
+		PurchasePacks.Pack pack = PurchasePacks.GetPackFromPackProductID(id);
+		if (pack != null)
+			foreach (string content in pack.productIDs)
+				Grant(content);
+		ShopItemDataSet.ShopItem item = Array.Find(ShopItemDataSet.instance.data, i => i.ID == id);
+		if (item == null)
+			return;
+		if (id.StartsWith("fb.distance."))
+			AddDistanceFromAds(item.amount);
+		bool mega = id.StartsWith("fb.multipickup.");
+		if (mega || id.StartsWith("fb.armor.")) data.armor += item.amount;
+		if (mega || id.StartsWith("fb.shield.")) data.shield += item.amount;
+		if (mega || id.StartsWith("fb.mguns.")) data.lmg += item.amount;
+		if (mega || id.StartsWith("fb.rockets.")) data.rockets += item.amount;
 	}
 #endregion
 

@@ -708,7 +708,9 @@ public class GameOverScreen : MonoBehaviour
 	{
 		// Only active buttons are counted. With exactly one left, the share button fires it
 		// directly instead of opening the menu.
-		Button[] buttonsStillActive = shareMenuRoot.GetComponentsInChildren<Button>(false);
+		// Mended: the menu is a closed (inactive) popup by now, so a search of active objects found
+		// none and the share button always hid; the options' own active state is what counts.
+		Button[] buttonsStillActive = Array.FindAll(shareMenuRoot.GetComponentsInChildren<Button>(true), b => b.gameObject.activeSelf);
 		if(buttonsStillActive.Length == 0)
 		{
 			shareBtnObj.SetActive(false);

@@ -3,8 +3,8 @@ using System;
 
 /// <summary>
 /// One vehicle of the VehicleSet data. index is its place in VehicleInfoSet.data; set is the
-/// ThemeMapDatabase content index of its theme, a value past the content (or below 0) for a
-/// vehicle outside the themes.
+/// ThemeMapDatabase content index of its theme, the content's length for a vehicle outside the
+/// themes (the garage finds it in its last tab by that value).
 /// </summary>
 [Serializable]
 public class VehicleInfo

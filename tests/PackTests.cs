@@ -118,6 +118,7 @@ public class PackTests : GameTest
 		Assert.Equal(status, TextAt(Pack + "/TransactionStatus/Text"));
 		Assert.True(Active("TransactionStatus"));
 		Assert.False(Active("Buy"));
+		Assert.Equal(state != "Purchasing" && state != "Failed" && state != "Canceled" && state != "deferred", GameData.GetVehicleAvailable(2) && GameData.GetCostumeAvailable(3));
 	}
 
 	[Theory]
