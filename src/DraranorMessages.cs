@@ -186,15 +186,14 @@ public static class DraranorMessages
 	public static event System.Action<Popup, System.Action<int>> showPopup;
 
 	/// <summary>
-	/// Adds the notification, replacing one with the same id.
+	/// Adds the notification unless one with its id is already there: the first keeps its place, as
+	/// a season's own notification over the plain one of the same pack.
 	/// </summary>
 	public static void AddNotification(Notification n)
 	{
-		int i = notifications.FindIndex(x => x.id == n.id);
-		if (i >= 0)
-			notifications[i] = n;
-		else
-			notifications.Add(n);
+		if (GetNotification(n.id) != null)
+			return;
+		notifications.Add(n);
 		if (notificationsChanged != null)
 			notificationsChanged();
 	}

@@ -96,6 +96,8 @@ public class StartScreen : MonoBehaviour
 			HUDManager.instance.GoToScreen(HUDManager.Screen.Settings);
 		});
 
+		// Mended: it was found under "SettingsButton", so a tap on the landing's Settings ended on the
+		// power-up screen.
 		powerupButton = landingUI.transform.Find("PowerupButton").GetComponent<Button>();
 		powerupButton.onClick.AddListener(() =>
 		{
