@@ -22,16 +22,10 @@ public class PopupDialog : MonoBehaviour
 	public Button[] buttons = new Button[0];
 
 	System.Action<int> onResult;
-	bool shown;
 
-	/// <summary>
-	/// A popup laid out open hides itself once its screen has looked at it, unless Show woke it.
-	/// </summary>
 	void Awake()
 	{
 		instances.Add(this);
-		if (!shown)
-			gameObject.SetActive(false);
 		if (closeButton != null)
 			closeButton.onClick.AddListener(() => Result(0));
 		for (int i = 0; i < buttons.Length; i++)
@@ -49,13 +43,11 @@ public class PopupDialog : MonoBehaviour
 	public void Show(System.Action<int> onResult = null)
 	{
 		this.onResult = onResult;
-		shown = true;
 		gameObject.SetActive(true);
 	}
 
 	public void Dismiss()
 	{
-		shown = false;
 		gameObject.SetActive(false);
 	}
 
