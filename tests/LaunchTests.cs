@@ -8,7 +8,11 @@ public class LaunchTests : GameTest
 	[Fact]
 	public void SplashLeadsToStartScreenAndAClickEntersTheLandingMenu()
 	{
-		Launch();
+		Engine.LoadScene(0);
+		Engine.Frames(2);
+		Sprite logo = Engine.Find("Splash/Logos/Loader").GetComponent<UnityEngine.UI.Image>().sprite;
+		Assert.Equal(new Vector2(230, 40), new Vector2(logo.texture.width, logo.texture.height));
+		Engine.Frames(198);
 		Assert.True(LogHas("Analytics: OpenScreen screen=Splash"));
 		Assert.Null(Engine.Find("Splash"));
 		Assert.NotNull(GameObject.Find("Global"));
