@@ -39,7 +39,7 @@ public class GamepadTests : GameTest
 	[Fact]
 	public void StickMovesAlongLinkedButtonsUntilATouch()
 	{
-		// The start screen's buttons have no positions to navigate by: a row built here, on scene 1's event system.
+		// A row built here, on scene 1's event system.
 		Launch();
 		var module = EventSystem.current.GetComponent<DraranorStandaloneInputModule>();
 		var left = new GameObject("Left").AddComponent<UnityEngine.UI.Button>();
