@@ -14,6 +14,7 @@ public class LaunchTests : GameTest
 		Assert.Equal(new Vector2(230, 40), new Vector2(logo.texture.width, logo.texture.height));
 		Engine.Frames(198);
 		Assert.True(LogHas("Analytics: OpenScreen screen=Splash"));
+		Assert.True(LogHas("[audio] play SplashAudio"));
 		Assert.Null(Engine.Find("Splash"));
 		Assert.NotNull(GameObject.Find("Global"));
 		Assert.True(Engine.Find(Menu + "Splash").activeSelf);

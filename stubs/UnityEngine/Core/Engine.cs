@@ -27,7 +27,7 @@ namespace UnityEngine
 		public static List<string> Log = new List<string>();
 
 		internal class Invocation { public MonoBehaviour target; public string method; public float due, repeat; }
-		internal class AnimatorEvent { public Animator animator; public string message; public int frame; }
+		internal class AnimatorEvent { public Animator animator; public string message; public int frame; public float at; }
 		internal enum Phase { Normal, EndOfFrame }
 
 		// A new process's state is already fresh, so there is nothing to prepare; Reset makes it
@@ -109,7 +109,7 @@ namespace UnityEngine
 			for (int i = 0; i < destroyQueue.Count; i++)
 				if (destroyQueue[i].Value <= Time.time) { Object o = destroyQueue[i].Key; destroyQueue.RemoveAt(i--); DestroyNow(o); }
 			foreach (AnimatorEvent e in animatorEvents.ToArray())
-				if (e.frame < Time.frameCount && animatorEvents.Remove(e) && e.animator.isActiveAndEnabled)
+				if (e.frame < Time.frameCount && Time.time >= e.at && animatorEvents.Remove(e) && e.animator.isActiveAndEnabled)
 					e.animator.gameObject.SendMessage(e.message, SendMessageOptions.RequireReceiver);
 			behaviours.RemoveAll(b => b.m_Destroyed);
 			invokes.RemoveAll(i => !i.target);

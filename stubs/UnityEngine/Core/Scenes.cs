@@ -98,7 +98,8 @@ namespace UnityEngine
 {
 	// An animator without clips: a trigger, Play or enabling completes the state at once, and at the
 	// next frame it sends the messages its layout lists for that state ("events=State:Message,...",
-	// an empty message for none). Enabling plays the first listed state.
+	// an empty message for none). "State@seconds" gives the state a clip length: its messages then go
+	// out once that much game time has passed. Enabling plays the first listed state.
 	public class Animator : Behaviour
 	{
 		[SerializeField] string events = "";
@@ -114,11 +115,13 @@ namespace UnityEngine
 				yield return new KeyValuePair<string, string>((c < 0 ? e : e.Substring(0, c)).Trim(), c < 0 ? "" : e.Substring(c + 1).Trim());
 			}
 		}
-		bool HasState(string state) { return Events().Any(e => e.Key == state); }
+		static string Name(string key) { int a = key.IndexOf('@'); return a < 0 ? key : key.Substring(0, a); }
+		static float Length(string key) { int a = key.IndexOf('@'); return a < 0 ? 0f : float.Parse(key.Substring(a + 1), System.Globalization.CultureInfo.InvariantCulture); }
+		bool HasState(string state) { return Events().Any(e => Name(e.Key) == state); }
 
 		void OnEnable()
 		{
-			string first = Events().Select(e => e.Key).FirstOrDefault();
+			string first = Events().Select(e => Name(e.Key)).FirstOrDefault();
 			if (first != null) Play(first);
 		}
 		void OnDisable() { Engine.animatorEvents.RemoveAll(e => e.animator == this); }
@@ -129,8 +132,8 @@ namespace UnityEngine
 		{
 			if (!isActiveAndEnabled) return;
 			foreach (var e in Events())
-				if (e.Key == stateName && e.Value.Length > 0)
-					Engine.animatorEvents.Add(new Engine.AnimatorEvent { animator = this, message = e.Value, frame = Time.frameCount });
+				if (Name(e.Key) == stateName && e.Value.Length > 0)
+					Engine.animatorEvents.Add(new Engine.AnimatorEvent { animator = this, message = e.Value, frame = Time.frameCount, at = Time.time + Length(e.Key) });
 		}
 		public void SetTrigger(string name)
 		{
