@@ -198,6 +198,8 @@ public class AdMediation : MonoBehaviour
 	void HandleVideoClose()
 	{
 		Debug.LogError ("Ads--HandleVideoCloseeeeeeeeeeeeeee");
+		// Mended: the close was only logged, so the caller's onClosed (which unmutes the game) never ran.
+		RewardVideoClosed ();
 	}
 	
 	void OnEnable()

@@ -15,7 +15,7 @@ public class AdsTests : GameTest
 		Assert.False(AdMediation.IsRewardedVideoAvailable());
 		sdk.OnVideoLoaded();
 		Assert.True(AdMediation.IsRewardedVideoAvailable());
-		AdMediation.ShowRewardedVideo((name, amount) => results += name + amount + " ", null, "IAP_Store", "Trial");
+		AdMediation.ShowRewardedVideo((name, amount) => results += name + amount + " ", () => results += "closed ", "IAP_Store", "Trial");
 		return sdk;
 	}
 
@@ -26,13 +26,13 @@ public class AdsTests : GameTest
 		Assert.True(LogHas("[device] com.example.trand.myapplication.MyAdsController.showVideoReward(currentActivity, 19)"));
 		sdk.OnVideoRewarded();
 		sdk.OnVideoClosed();
-		Assert.Equal("Trial1 ", results);
+		Assert.Equal("Trial1 closed ", results);
 	}
 
 	[Theory]
-	[InlineData("rewarded closed rewarded", "Trial1 ")]
-	[InlineData("closed closed", "NoReward0 ")]
-	[InlineData("closed rewarded", "NoReward0 ")]
+	[InlineData("rewarded closed rewarded", "Trial1 closed ")]
+	[InlineData("closed closed", "NoReward0 closed ")]
+	[InlineData("closed rewarded", "NoReward0 closed ")]
 	public void EachRequestGetsOneResult(string events, string expected)
 	{
 		GalriTraUtils sdk = ShowTrialAd();
