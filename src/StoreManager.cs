@@ -38,8 +38,8 @@ public static class StoreManager
 	}
 
 	/// <summary>
-	/// Calls back with the products among ids that the store knows: at once when it knows all of
-	/// them, else when the store answers.
+	/// Calls back with the products among ids that the store knows: at once, and once more when the
+	/// store answers for products it did not know yet.
 	/// </summary>
 	public static void GetStoreProducts(string[] ids, Action<Dictionary<string, StoreProduct>> callback)
 	{
@@ -50,6 +50,9 @@ public static class StoreManager
 		}
 		productRequests.Add(new KeyValuePair<string[], Action<Dictionary<string, StoreProduct>>>(ids, callback));
 		IAB.ProductsRequest(ids);
+		// IAB returns no products on this platform: the request is answered now with what is known,
+		// and again when the store answers.
+		callback(KnownProducts(ids));
 	}
 
 	static Dictionary<string, StoreProduct> KnownProducts(string[] ids)

@@ -96,8 +96,7 @@ public class GarageTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(1, null, "Loading")]
-	[InlineData(1, "", "Unavailable")]
+	[InlineData(1, null, "Unavailable")]
 	[InlineData(7, "brakes.vehicle.hearse", "Unavailable")]
 	[InlineData(1, "brakes.vehicle.minivan", "CashBuy CoinBuy Trial")]
 	[InlineData(4, "brakes.vehicle.monstertruck", "CashBuy Trial")]
