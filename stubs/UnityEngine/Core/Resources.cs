@@ -157,7 +157,7 @@ namespace UnityEngine
 		}
 		static string Last(string key) { return key.Substring(key.LastIndexOf('/') + 1); }
 
-		// Matches the asset name with or without extension, any case, or by its last path part.
+		// Matches the asset path with or without extension, any case; a bare name matches by the last path part.
 		Object Get(KeyValuePair<string, byte[]> e, Type type)
 		{
 			string k = e.Key + "|" + type.FullName;
@@ -173,7 +173,7 @@ namespace UnityEngine
 		IEnumerable<KeyValuePair<string, byte[]>> Matches(string name)
 		{
 			string key = Key(name);
-			return entries.Where(e => Key(e.Key) == key).Concat(entries.Where(e => Last(Key(e.Key)) == Last(key)));
+			return entries.Where(e => Key(e.Key) == key).Concat(entries.Where(e => !key.Contains('/') && Last(Key(e.Key)) == key));
 		}
 
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
