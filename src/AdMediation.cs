@@ -22,7 +22,7 @@ public class AdMediation : MonoBehaviour
 		SupersonicInit ();
 		GalriTraUtils.THIS.acRewarded += HandleVideoRewarded;
 		GalriTraUtils.THIS.acSkipped += HandleSkippedVideo;
-		// HandleVideoClose was written but never registered; joined to the close event here.
+		// HandleVideoClose hears the close event.
 		GalriTraUtils.THIS.acVideoClosed += HandleVideoClose;
 	}
 	
@@ -198,7 +198,7 @@ public class AdMediation : MonoBehaviour
 	void HandleVideoClose()
 	{
 		Debug.LogError ("Ads--HandleVideoCloseeeeeeeeeeeeeee");
-		// Mended: the close was only logged, so the caller's onClosed (which unmutes the game) never ran.
+		// The close reaches the caller's onClosed, which unmutes the game.
 		RewardVideoClosed ();
 	}
 	

@@ -107,7 +107,6 @@ public class BrakesOffers {
 		Func<bool> showPackSml = ()=> {
 			// Offered once at least two free power-up offers have been counted in total, the
 			// player holds none of the four power-ups, and the run is under 1000 ft.
-			// Mended: the machine gun's free stat was read as "offer_lmgs_free", a key nothing writes.
 			int count = GetStat("offer_armor_free")+GetStat("offer_shield_free")+GetStat("offer_lmg_free")+GetStat("offer_missiles_free");
 			int powerupCount = GameData.GetTotalArmorCount()+GameData.GetTotalShieldCount()+GameData.GetTotalLMGCount()+GameData.GetTotalRocketCount();
 			return count >= 2 && powerupCount <= 0 && GameData.travelledDistance < DISTANCE_PACK_THRESHOLD;
@@ -374,8 +373,8 @@ public class BrakesOffers {
 		// set even if the store answers at once.
 		isTransacting = true;
 		EnableInteraction(false);
-		// Mended: remove ads starts its purchase after its dialog has closed and dropped the handler,
-		// so the store's answer went unheard; the handler is joined (once) here.
+		// Remove ads starts its purchase after its dialog has closed and dropped the handler, so the
+		// handler is joined (once) here to hear the store's answer.
 		StoreManager.TransactionUpdateEvent -= OnTransactionUpdate;
 		StoreManager.TransactionUpdateEvent += OnTransactionUpdate;
 		

@@ -258,12 +258,13 @@ public static class GameData
 	public static void AddCoinsByMission(int coins) { data.coins += coins; }
 
 	/// <summary>
-	/// A present's coins; the next present is due PRESENT_INTERVAL later.
+	/// A present's coins, saved at once; the next present is due PRESENT_INTERVAL later.
 	/// </summary>
 	public static void AddPresentCoins(int coins)
 	{
 		data.coins += coins;
 		data.lastPresentTicks = DateTime.UtcNow.Ticks;
+		Save();
 	}
 
 	public static void SpendCoinsOnProduct(int coins) { data.coins -= coins; }

@@ -295,7 +295,7 @@ public class GameOverScreen : MonoBehaviour
 			RefreshButtonsForNavigation();
 		}
 		
-		// Mended: Back on the world map of the map step also left this screen; the map takes it.
+		// Back on the world map of the map step is the map's own.
 		if (!PopupDialog.anInstanceIsActive && !WorldMap.open && Gamepad.GetButtonDown(Gamepad.Button.BACK))
 		{
 			Restart(false);
@@ -424,8 +424,8 @@ public class GameOverScreen : MonoBehaviour
 	private void Revive()
 	{
 		GameManager.reviving = true;
-		// Mended: the round's distances were read from the LastRound fields, which are only recorded
-		// after the revive step, so a revived run went on from 0.
+		// The run goes on from this round's distance (the LastRound fields are recorded only after
+		// the revive step).
 		GameData.Revive(GameData.travelledDistance + GameData.thrownDistance);
 		forceReviveOffer = false;
 		
@@ -481,8 +481,7 @@ public class GameOverScreen : MonoBehaviour
 		if(state == State.PopupOffer)
 		{
 			// The state is advanced before waiting, so a later pass of UpdateState resumes at
-			// Revive rather than showing the offer again. Mended: it went to Missions, which left the
-			// revive step unreachable.
+			// Revive rather than showing the offer again.
 			state = State.Revive;
 			BrakesOffers.ShowAnOffer(popupRewardDialog, ShowFeedbackText, EnableInteraction);
 			while (popupRewardDialog.active || BrakesOffers.popupRewardOfferQueued)	yield return null;
@@ -550,8 +549,7 @@ public class GameOverScreen : MonoBehaviour
 			GameData.ResetSessionStats();
 			// This overwrites any state set above. The first normal game over goes on to the map
 			// step, then Missions and Main, and Main marks the screen as enabled. Replays and later
-			// passes go through Missions. Mended: the first went straight to Main, so the map step
-			// never ran.
+			// passes go through Missions.
 			state = (!wasWatchingReplay && !hasBeenEnabled) ? State.Map : State.Missions;
 		
 		if(state == State.Map)
@@ -708,8 +706,7 @@ public class GameOverScreen : MonoBehaviour
 	{
 		// Only active buttons are counted. With exactly one left, the share button fires it
 		// directly instead of opening the menu.
-		// Mended: the menu is a closed (inactive) popup by now, so a search of active objects found
-		// none and the share button always hid; the options' own active state is what counts.
+		// The menu is a closed (inactive) popup by now, so the options' own active state is what counts.
 		Button[] buttonsStillActive = Array.FindAll(shareMenuRoot.GetComponentsInChildren<Button>(true), b => b.gameObject.activeSelf);
 		if(buttonsStillActive.Length == 0)
 		{

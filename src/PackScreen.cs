@@ -79,7 +79,7 @@ public class PackScreen : MonoBehaviour
                 case Type.Pack:
                     PurchasePacks.Pack pack = PurchasePacks.GetPackFromPackProductID(ID);
                     label = pack.title;
-                    // Mended: left null, which PackScreenItem took for an ability and showed an empty badge.
+                    // A pack has no ability, so its tab shows no badge.
                     specialAbility = "None";
                     // A nested pack always counts as locked, which keeps the parent bundle
                     // buyable.
@@ -149,8 +149,7 @@ public class PackScreen : MonoBehaviour
 
         packName = transform.Find("Header/Text").GetComponent<Text>();
 
-        // Mended: includeInactive was missing, so Setup run early by SkinPack on the hidden screen
-        // found no ScrollRect.
+        // Setup may run early, by SkinPack, while the screen is hidden.
         itemsView = gameObject.GetComponentInChildren<ScrollRect>(true);
         packGrid = itemsView.content.GetComponent<GridLayoutGroup>();
 
@@ -357,7 +356,6 @@ public class PackScreen : MonoBehaviour
     public void Show(PurchasePacks.Pack pack)
     {
         currentPack = pack;
-        // Mended: packName was looked up but never filled, so the header showed no pack title.
         packName.text = pack.title;
 
         // Creates enough tabs for the largest pack, so any later pack can reuse them without
@@ -406,8 +404,7 @@ public class PackScreen : MonoBehaviour
             if(produces.ContainsKey(pack.productID))
             {
                 packPrice = produces[pack.productID].priceAmountMicros;
-                // Mended: read the label through buyBtn.GetComponentInChildren, which finds nothing
-                // while the button is hidden (as it is until a price is known); priceText is that label.
+                // The buy button is hidden until a price is known, so its label is set through priceText.
                 priceText.text = produces[pack.productID].price;
             }
 

@@ -65,7 +65,7 @@ public class StartScreen : MonoBehaviour
         splashUI.SetActive(true);
 
         enterMainButton = splashUI.transform.Find("TapIcon/ControllerButton").gameObject.GetComponent<Button>();
-        // Mended: the controller's splash button had its click (EnterMain) only in the scene file, so a pad could not leave the splash.
+        // The controller's splash button enters the menu.
         enterMainButton.onClick.AddListener(EnterMain);
 
         var buttonRow = mainUI.transform;
@@ -96,8 +96,6 @@ public class StartScreen : MonoBehaviour
 			HUDManager.instance.GoToScreen(HUDManager.Screen.Settings);
 		});
 
-		// Mended: it was found under "SettingsButton", so a tap on the landing's Settings ended on the
-		// power-up screen.
 		powerupButton = landingUI.transform.Find("PowerupButton").GetComponent<Button>();
 		powerupButton.onClick.AddListener(() =>
 		{

@@ -133,7 +133,8 @@ public class ThemeMapDatabase : ScriptableObject
 	/// The map has shown everything up to the travelled total: the milestones passed since the
 	/// applied total give their coins and power-ups or unlock their vehicle or costume, the first
 	/// vehicle and costume of each location reached are unlocked, and the applied total becomes the
-	/// travelled total, so each reward lands once (the map's popups only show them).
+	/// travelled total, so each reward lands once (the map's popups only show them); the coin
+	/// counter shows the new count.
 	/// </summary>
 	public static void ApplyDistanceUpdate()
 	{
@@ -163,5 +164,6 @@ public class ThemeMapDatabase : ScriptableObject
 
 		GameData.SetAppliedDistanceTotal(travelled);
 		GameData.Save();
+		CommonScreen.instance.UpdateCoinDisplay();
 	}
 }

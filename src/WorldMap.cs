@@ -204,7 +204,7 @@ public class WorldMap : MonoBehaviour
         unlockPostcard.transform.Find("Panel/Close").Get<Button>().Set(unlockPostcard.Hide);
 
         // Store tile structure for the map positions in case we change it later / have grid support built-in
-        // OpenMap runs Setup before the map is first activated, so the lookup must include inactive children (a plain one found none and First() threw).
+        // OpenMap runs Setup before the map is first activated, so the lookup includes inactive children.
         mapLocations = scrollview.content.GetComponentsInChildren<UIMapLocation>(true);
         // The tap hint on the first location is only shown before the player has travelled one
         // unit.
@@ -636,7 +636,7 @@ public class WorldMap : MonoBehaviour
 
         var uiLocation = mapLocations[index];
 
-        // CenterOn takes a world position like every other call; the local position centred the wrong spot once the content had moved.
+        // CenterOn takes a world position, like every other call.
         scrollview.CenterOn(uiLocation.transform.position);
 
         currentLocationIndex = index;
@@ -753,7 +753,7 @@ public class WorldMap : MonoBehaviour
             });
 
             root.Get<Button>("Panel/Options/Close").Set(this.Hide);
-            // Mended: ShowPack was never wired; the postcard's pack button opens the location's pack.
+            // The postcard's pack button opens the location's pack.
             root.Get<Button>("Panel/Options/Pack").Set(ShowPack);
 
             contentPanel = root.Get<CanvasGroup>("Panel");

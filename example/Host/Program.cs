@@ -56,6 +56,20 @@ public static class Program
 					global.SendMessage("OnNewIntent", "android.intent.action.VIEW");
 				Engine.Frame();
 				break;
+			case "joystick":
+				string name = line.Trim().Substring(8).Trim();
+				Engine.SetJoystickNames(name.Length > 0 ? new[] { name } : new string[0]);
+				Engine.Frame();
+				break;
+			case "axis":
+				Engine.SetAxis(string.Join(" ", words, 1, words.Length - 2), Number(words[words.Length - 1]));
+				Engine.Frame();
+				break;
+			case "pause":
+			case "resume":
+				Engine.Pause(words[0] == "pause");
+				Engine.Frame();
+				break;
 			case "dump":
 				Console.Write(Engine.Dump());
 				break;
