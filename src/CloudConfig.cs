@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The game's cloud configuration: the replay server's address and the lowest app version the
-/// servers still serve. It is read from Resources/&lt;root&gt;/CloudConfig (the cloud service is a plain
-/// stand-in); the environment variable REPLAY_SERVER_URL overrides the replay server's address.
+/// The game's cloud configuration: the replay and messages servers' addresses and the lowest app
+/// version the servers still serve. It is read from Resources/&lt;root&gt;/CloudConfig (the cloud service
+/// is a plain stand-in); the environment variables REPLAY_SERVER_URL and MESSAGES_SERVER_URL override
+/// the servers' addresses.
 /// </summary>
 public static class CloudConfig
 {
@@ -30,16 +31,21 @@ public static class CloudConfig
 		return Config.TryGetValue(key, out value) ? value as string : null;
 	}
 
-	static string ReplayServer
+	/// <summary>
+	/// A server's address from the environment variable, else from the config key; null when neither has one.
+	/// </summary>
+	static string GetServer(string variable, string key)
 	{
-		get
-		{
-			string url = Environment.GetEnvironmentVariable("REPLAY_SERVER_URL");
-			if (string.IsNullOrEmpty(url))
-				url = GetString("replayServer");
-			return string.IsNullOrEmpty(url) ? null : url.TrimEnd('/');
-		}
+		string url = Environment.GetEnvironmentVariable(variable);
+		if (string.IsNullOrEmpty(url))
+			url = GetString(key);
+		return string.IsNullOrEmpty(url) ? null : url.TrimEnd('/');
 	}
+
+	static string ReplayServer { get { return GetServer("REPLAY_SERVER_URL", "replayServer"); } }
+
+	/// <summary>The messages server's address, or null.</summary>
+	public static string MessagesServer { get { return GetServer("MESSAGES_SERVER_URL", "messagesServer"); } }
 
 	/// <summary>
 	/// Replays can be submitted when a replay server is configured.

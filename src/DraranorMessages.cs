@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Messages to the player: the start screen's notifications, popups, the banners and actions that
-/// messages carry, and the images they show. The messages server is a plain stand-in that has no
-/// messages; the notifications, popups and actions the game makes itself are real.
+/// messages carry, and the images they show. The messages server is a plain stand-in (stubs/ReplayServer
+/// with --messages) serving the banners of a file; the notifications, popups and actions are real.
 /// </summary>
 public static class DraranorMessages
 {
@@ -216,12 +216,52 @@ public static class DraranorMessages
 	}
 
 	/// <summary>
-	/// Asks the messages server for the player's messages. The server is a plain stand-in that has
-	/// none, so no banner, notification or popup comes from it.
+	/// Asks the messages server (GET {server}/messages) for the player's messages: a JSON list of
+	/// banners, each {"id", "template", "data": {...}, "colors": {name: [r, g, b, a]},
+	/// "images": {name: {"url", "sdf"}}, "action": {"type", "data": {...}}}. No answer leaves no banners.
 	/// </summary>
 	public static void GetMessagesFromServer()
 	{
 		banners.Clear();
-		Debug.Log("DraranorMessages: the messages server has no messages");
+		string server = CloudConfig.MessagesServer;
+		if (server == null)
+			return;
+		DraranorHttp.Request("GET", server + "/messages").onResponse = delegate(DraranorHttp http)
+		{
+			List<object> messages = http.errorMessage == null ? MiniJSON.Json.Deserialize(http.text) as List<object> : null;
+			if (messages == null)
+			{
+				Debug.Log("DraranorMessages: no messages from the server: " + (http.errorMessage ?? "not a list"));
+				return;
+			}
+			foreach (Dictionary<string, object> message in messages)
+				banners.Add(ToBanner(message));
+			Debug.Log("DraranorMessages: " + banners.Count + " banners from the server");
+		};
+	}
+
+	static Banner ToBanner(Dictionary<string, object> message)
+	{
+		var banner = new Banner { id = message["id"] as string, template = message["template"] as string, data = Field(message, "data") };
+		foreach (KeyValuePair<string, object> c in Field(message, "colors"))
+		{
+			var rgba = (List<object>)c.Value;
+			banner.colors[c.Key] = new Color(System.Convert.ToSingle(rgba[0]), System.Convert.ToSingle(rgba[1]), System.Convert.ToSingle(rgba[2]), System.Convert.ToSingle(rgba[3]));
+		}
+		foreach (KeyValuePair<string, object> i in Field(message, "images"))
+		{
+			var image = (Dictionary<string, object>)i.Value;
+			banner.images[i.Key] = new ImageInfo(image["url"] as string, true.Equals(image.GetValueOrDefault("sdf")));
+		}
+		Dictionary<string, object> action = Field(message, "action");
+		if (action.Count > 0)
+			banner.action = new Action(action["type"] as string, Field(action, "data")).Run;
+		return banner;
+	}
+
+	/// <summary>The object under key, or an empty one.</summary>
+	static Dictionary<string, object> Field(Dictionary<string, object> parent, string key)
+	{
+		return parent.GetValueOrDefault(key) as Dictionary<string, object> ?? new Dictionary<string, object>();
 	}
 }

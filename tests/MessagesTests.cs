@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -93,5 +98,45 @@ public class MessagesTests : GameTest
 		for (int i = 0; i < 4; i++)
 			expected.Add($"schedule({100 + i}, {days[i] * 86400}, {Translation.Get("pushnotifications.faily.retention." + (i + 1))}, null)");
 		Assert.Equal(expected, Engine.Log.Skip(mark).Where(l => l.Contains("LocalNotifications.")).Select(l => l.Split("LocalNotifications.")[1]));
+	}
+
+	[Fact]
+	public void TheServersBannersShowAtGameOverAndTheStoreOneOpensItsVehicle()
+	{
+		string file = Path.Combine(Directory.CreateDirectory(saveFolder).FullName, "messages.json");
+		File.WriteAllText(file, "[{\"id\":\"Coins\",\"template\":\"simple\",\"data\":{\"type\":\"earn\"},\"colors\":{\"banner\":[1,0.5,0,1]}}," +
+			"{\"id\":\"Van\",\"template\":\"xpromo\",\"action\":{\"type\":\"Store\",\"data\":{\"type\":\"vehicle\",\"id\":\"brakes.vehicle.minivan\"}}}]");
+		var free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		var server = new ReplayServer(((IPEndPoint)free.LocalEndpoint).Port) { MessagesFile = file };
+		free.Stop();
+		server.Start();
+		Environment.SetEnvironmentVariable("MESSAGES_SERVER_URL", "http://127.0.0.1:" + server.Port);
+		try
+		{
+			Launch();
+			for (int i = 0; i < 1000 && DraranorMessages.banners.Count == 0; i++) { Thread.Sleep(5); Engine.Frame(); }
+			const string content = "HUD/GameOver/Banners/Content/";
+			// A run ends; the player closes the offer and the map step.
+			GameManager.instance.StartGameIntro();
+			HUDManager.instance.GoToScreen(HUDManager.Screen.Crashed);
+			Engine.Tap("HUD/Crashed/EndButton");
+			for (int i = 0; i < 60 && Engine.Find(content + "Coins") == null; i++)
+			{
+				Engine.Tap("HUD/GameOver/PopupOfferDialog/Dialog/Close");
+				Engine.Tap("WorldMap/Canvas/Back");
+				Engine.Frames(10);
+			}
+			Assert.True(Engine.Find(content + "Coins").activeInHierarchy);
+			Assert.Equal(new Color(1, 0.5f, 0, 1), Engine.Find(content + "Coins").GetComponent<Image>().color);
+			Assert.True(Engine.Tap(content + "Van/OnAppear/Button"));
+			Engine.Frames(30);
+			Assert.Equal("Minivan", TextAt("Garage/Canvas/VehicleScreen/Item"));
+		}
+		finally
+		{
+			server.Stop();
+			Environment.SetEnvironmentVariable("MESSAGES_SERVER_URL", null);
+		}
 	}
 }

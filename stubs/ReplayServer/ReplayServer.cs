@@ -18,8 +18,11 @@ using System.Threading;
 ///        "body" when given by --subject/--body; a receipt that doesn't match -> {"error": TEXT}.
 ///   POST onError URL (the game's error text) -> logged, the pending upload dropped.
 ///   GET  /r/ID -> the stored replay's bytes.
+/// With --messages FILE it stands for the game's messages server too:
+///   GET  /messages -> the file's text as it is now: a JSON list of banners (see
+///        DraranorMessages.GetMessagesFromServer); 404 without a file.
 /// Options: --port N (else env REPLAY_SERVER_PORT, else 8931), --max-bytes N (default 1048576),
-/// --min-version V, --subject TEXT, --body TEXT (with {0} for the link).
+/// --min-version V, --subject TEXT, --body TEXT (with {0} for the link), --messages FILE.
 /// </summary>
 public class ReplayServer
 {
@@ -42,6 +45,7 @@ public class ReplayServer
 	public Version MinVersion;
 	public string Subject;
 	public string Body;
+	public string MessagesFile;
 
 	public ReplayServer(int port)
 	{
@@ -109,6 +113,8 @@ public class ReplayServer
 			lock (gate) uploads.Remove(parts[2]);
 			Reply(context, 200, "text/plain", "ok");
 		}
+		else if (request.HttpMethod == "GET" && parts.Length == 1 && parts[0] == "messages" && MessagesFile != null)
+			Reply(context, 200, "application/json", File.ReadAllBytes(MessagesFile));
 		else if (request.HttpMethod == "GET" && parts.Length == 2 && parts[0] == "r" && GetStored(parts[1]) != null)
 			Reply(context, 200, "application/octet-stream", GetStored(parts[1]));
 		else
@@ -233,6 +239,7 @@ public class ReplayServer
 		if (options.ContainsKey("--min-version")) server.MinVersion = Version.Parse(options["--min-version"]);
 		if (options.ContainsKey("--subject")) server.Subject = options["--subject"];
 		if (options.ContainsKey("--body")) server.Body = options["--body"];
+		if (options.ContainsKey("--messages")) server.MessagesFile = options["--messages"];
 		server.Start();
 		Thread.Sleep(Timeout.Infinite);
 	}
