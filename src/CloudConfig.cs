@@ -66,6 +66,15 @@ public static class CloudConfig
 	}
 
 	/// <summary>
+	/// The address of a shared replay by its id, as the server shares it; null when no server is configured.
+	/// </summary>
+	public static string GetReplayUri(string id)
+	{
+		string server = ReplayServer;
+		return server == null ? null : server + "/r/" + Uri.EscapeDataString(id);
+	}
+
+	/// <summary>
 	/// An update is required when the app's version is below the configured minimum version.
 	/// </summary>
 	public static void CheckUpdateRequired(Action<bool> callback)

@@ -164,4 +164,50 @@ public class ShareReplayTests : GameTest
 		Assert.Empty(ShareAndWait());
 		Assert.False(Engine.Find("HUD/DynamicDialog").activeSelf);
 	}
+	// Opens the challenge link on the splash; runs frames until the replay's answer is shown.
+	static string OpenChallenge(string id)
+	{
+		AndroidDevice.answers["getDataString"] = "failybrakes://challenge/" + id;
+		GameObject.Find("Global").SendMessage("OnNewIntent", "android.intent.action.VIEW");
+		Engine.Frame();
+		for (int i = 0; i < 1000 && TextAt("HUD/ChallengeScreen/Panel/Text") == "Loading challenge..."; i++)
+		{
+			Thread.Sleep(5);
+			Engine.Frame();
+		}
+		return TextAt("HUD/ChallengeScreen/Panel/Text");
+	}
+
+	[Fact]
+	public void AChallengeLinkRacesTheSharedReplay()
+	{
+		StartServer();
+		ToGameOver();
+		ShareAndWait();
+		Engine.Tap("HUD/GameOver/BottomRowButtons/Home");
+		Engine.Frames(100);
+
+		Assert.Equal("Beat 700 m!", OpenChallenge("000001"));
+		Engine.Tap("HUD/ChallengeScreen/Panel/Race");
+		Engine.Frames(60);
+		Assert.True(BrakesReplayManager.ChallengingReplay());
+		Assert.Equal(700f, BrakesReplayManager.ghostReplay.distance);
+		Assert.True(Engine.Find("HUD/Game").activeSelf);
+	}
+
+	[Theory]
+	[InlineData(true, "This challenge was not found.")]
+	[InlineData(false, "Can't connect to server.")]
+	public void AChallengeThatCantBeFetchedClosesToTheMenu(bool serverUp, string message)
+	{
+		if (serverUp) StartServer(); else UseFreePort();
+		Launch();
+
+		Assert.Equal(message, OpenChallenge("000009"));
+		Assert.False(Engine.Find("HUD/ChallengeScreen/Panel/Race").activeSelf);
+		Engine.Tap("HUD/ChallengeScreen/Panel/Close");
+		Engine.Click(10, 10);
+		Engine.Frames(30);
+		Assert.True(Engine.Find("HUD/TransitionsMenu/Landing").activeSelf);
+	}
 }
