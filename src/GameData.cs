@@ -428,6 +428,20 @@ public static class GameData
 		}
 	}
 
+	/// <summary>
+	/// One power-up of the kind is taken into a run.
+	/// </summary>
+	public static void UsePowerup(Vehicle.Ability ability)
+	{
+		switch (ability)
+		{
+			case Vehicle.Ability.Armor: data.armor--; break;
+			case Vehicle.Ability.Shield: data.shield--; break;
+			case Vehicle.Ability.LMG: data.lmg--; break;
+			case Vehicle.Ability.Missiles: data.rockets--; break;
+		}
+	}
+
 	public static bool HasPaidToRemoveAds() { return data.paidToRemoveAds; }
 	public static bool HasInAppPurchasedAnything() { return data.purchasedAnything; }
 #endregion

@@ -61,6 +61,19 @@ public class MissionsSystem
 		return GetMissions != null && GetStat("runs") > 0;
 	}
 
+	/// <summary>
+	/// The current rank's missions; IsComplete tells which are done.
+	/// </summary>
+	public static Mission[] GetCurrentMissions()
+	{
+		return GetMissions(rank);
+	}
+
+	public static bool IsComplete(Mission mission)
+	{
+		return completed.Contains(mission.id);
+	}
+
 	protected static long GetStat(string key)
 	{
 		long value;

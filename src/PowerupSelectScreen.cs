@@ -2,11 +2,54 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The power-up selection screen. Its own UI is not in this project; the menus show the player's
-/// power-ups through ActivePowerupDisplay.
+/// The power-up selection screen: a button per power-up with the count held. Tapping one that is
+/// held and not yet taken uses one of it (saved) and gives it to the next run.
 /// </summary>
-public class PowerupSelectScreen : MonoBehaviour
+public class PowerupSelectScreen : HUDScreen
 {
+	/// <summary>
+	/// The power-ups in the order of the screen's buttons and the strip's icons.
+	/// </summary>
+	static readonly Vehicle.Ability[] powerups = { Vehicle.Ability.Armor, Vehicle.Ability.Shield, Vehicle.Ability.LMG, Vehicle.Ability.Missiles };
+
+	static int[] Held()
+	{
+		return new int[] { GameData.GetTotalArmorCount(), GameData.GetTotalShieldCount(), GameData.GetTotalLMGCount(), GameData.GetTotalRocketCount() };
+	}
+
+	protected override void Awake()
+	{
+		base.Awake();
+		foreach (Vehicle.Ability powerup in powerups)
+			transform.Get<Button>(powerup.ToString()).Set(() => Take(powerup));
+	}
+
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		Refresh();
+	}
+
+	void Refresh()
+	{
+		int[] held = Held();
+		for (int i = 0; i < powerups.Length; i++)
+		{
+			Button button = transform.Get<Button>(powerups[i].ToString());
+			button.interactable = held[i] > 0 && !GameManager.instance.playerVehicle.abilityManager.IsPending(powerups[i]);
+			button.Get<Text>("Count").text = held[i].ToString();
+		}
+	}
+
+	void Take(Vehicle.Ability powerup)
+	{
+		AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
+		GameData.UsePowerup(powerup);
+		GameData.Save();
+		GameManager.instance.playerVehicle.abilityManager.SetIAPItemDuration(powerup);
+		Refresh();
+	}
+
 	/// <summary>
 	/// The power-up strip beside a Play or Restart button: Empty when the player holds none, else
 	/// Add and one icon with its count per power-up held.
@@ -33,7 +76,7 @@ public class PowerupSelectScreen : MonoBehaviour
 
 		public void Refresh()
 		{
-			int[] held = { GameData.GetTotalArmorCount(), GameData.GetTotalShieldCount(), GameData.GetTotalLMGCount(), GameData.GetTotalRocketCount() };
+			int[] held = Held();
 			int total = 0;
 			for (int i = 0; i < icons.Length; i++)
 			{

@@ -305,6 +305,7 @@ public class StartScreen : MonoBehaviour
 
         Gamepad.bListenForDraranorSecretCode = enable;
 		landingSettingsButton.interactable = enable;
+		powerupButton.interactable = enable;
 	}
 
     void Begin()

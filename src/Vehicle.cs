@@ -49,6 +49,14 @@ public class Vehicle : MonoBehaviour
 		}
 
 		/// <summary>
+		/// The power-up waits for the next run.
+		/// </summary>
+		public bool IsPending(Ability ability)
+		{
+			return pending.ContainsKey(ability);
+		}
+
+		/// <summary>
 		/// The run starts: the waiting power-ups become active.
 		/// </summary>
 		public void Begin()
