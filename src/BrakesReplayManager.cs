@@ -26,6 +26,8 @@ public class BrakesReplayManager : MonoBehaviour
 	static bool disableRecordingNext;
 	static bool recording;
 	static float runTime = -1f;
+	/// <summary>The ghost raced in Challenging mode; it goes with the run's scene.</summary>
+	static GameObject ghost;
 
 	public static void Create()
 	{
@@ -71,12 +73,12 @@ public class BrakesReplayManager : MonoBehaviour
 		recording = false;
 		currentReplay.distance = GameData.travelledDistance;
 		currentReplay.worldInfo.seed = WorldBuilder.rngSeed;
-		currentReplay.worldInfo.rulesHash = WorldBuilder.rulesHash ?? string.Empty;
-		currentReplay.worldInfo.propRulesHash = WorldBuilder.propRulesHash ?? string.Empty;
+		currentReplay.worldInfo.rulesHash = WorldBuilder.GetRules().hash;
+		currentReplay.worldInfo.propRulesHash = WorldBuilder.GetPropRules().hash;
 	}
 
 	// A new world is being built for the next run: its mode is set, and a watched or raced replay
-	// gives the world its seed.
+	// gives the world its seed and rules; any other run is built by the current rules.
 	static void OnNewWorld()
 	{
 		runTime = -1f;
@@ -101,8 +103,11 @@ public class BrakesReplayManager : MonoBehaviour
 			currentReplay = new BrakesReplay();
 		}
 
-		if (mode == Mode.Playing || mode == Mode.Challenging)
-			WorldBuilder.rngSeed = nextReplay.worldInfo.seed;
+		WorldBuilderRecordingInfo world = mode == Mode.Playing || mode == Mode.Challenging ? nextReplay.worldInfo : null;
+		if (world != null)
+			WorldBuilder.rngSeed = world.seed;
+		WorldBuilder.rulesHash = world != null ? world.rulesHash : null;
+		WorldBuilder.propRulesHash = world != null ? world.propRulesHash : null;
 		if (!disableRecordingNext)
 			instance.revived = false;
 
@@ -122,15 +127,30 @@ public class BrakesReplayManager : MonoBehaviour
 		{
 			currentReplay.AddFrame(runTime, vehicle.position, vehicle.rotation);
 		}
-		else if (mode == Mode.Playing)
+		if (mode == Mode.Playing)
 		{
 			// Watching: the vehicle follows the recording.
-			BrakesReplay.Frame frame;
-			if (currentReplay.GetFrame(runTime, out frame))
+			Follow(currentReplay, vehicle);
+		}
+		else if (mode == Mode.Challenging)
+		{
+			// Racing: the ghost of the player's vehicle and driver follows the raced replay.
+			if (ghost == null)
 			{
-				vehicle.position = frame.position;
-				vehicle.rotation = frame.rotation;
+				ghost = Instantiate(BrakesBundleManager.LoadVehicleGhostPrefabSync(VehicleInfoSet.instance.data[GameData.GetVehicle()]));
+				Instantiate(BrakesBundleManager.LoadCostumeGhostPrefabSync(), ghost.transform);
 			}
+			Follow(ghostReplay, ghost.transform);
+		}
+	}
+
+	static void Follow(BrakesReplay replay, Transform target)
+	{
+		BrakesReplay.Frame frame;
+		if (replay.GetFrame(runTime, out frame))
+		{
+			target.position = frame.position;
+			target.rotation = frame.rotation;
 		}
 	}
 }

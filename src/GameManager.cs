@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// The game scene's manager: starts a run, moves between scenes, shows the player's vehicle and
 /// paces interstitial ads between runs. The driving itself is not here: a run's outcome is set
-/// in GameData by whoever plays it.
+/// in GameData by whoever plays it (here the vehicle's DriveStandIn).
 /// </summary>
 public class GameManager : MonoBehaviour
 {
@@ -100,13 +100,21 @@ public class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Starts a run with the player's vehicle: the world is built ahead of it.
+	/// Starts a run with the player's vehicle: the world is built ahead of it. The run's session opens
+	/// at 0, or goes on from the revived distance that GameData.Revive was given.
 	/// </summary>
 	public void StartGameIntro()
 	{
 		gameStarted = true;
 		gameOver = false;
+		if (!reviving)
+		{
+			GameData.travelledDistance = 0f;
+			GameData.thrownDistance = 0f;
+			GameData.coinsCollected = 0;
+		}
 		reviving = false;
+		SpecialWindow.selectedAbility = VehicleInfoSet.instance.data[GameData.GetVehicle()].specialAbility;
 		bestDistanceAtStart = GameData.GetTravelledDistanceMax();
 		ShowVehicle();
 		playerVehicle.abilityManager.Begin();

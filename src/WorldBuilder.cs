@@ -462,14 +462,11 @@ public class WorldBuilder : MonoBehaviour
 	private static void LoadRules()
 	{
 		rules = GenerationRules.FromResource(Global.ResourceRoot + "/rules", rulesHash);
-		// Mended: nothing set the hashes, so a run's recording held no hash of the rules its world was built by.
-		rulesHash = rules.hash;
 	}
 
 	private static void LoadPropRules()
     {
 		prop_rules = GenerationRules.FromResource(Global.ResourceRoot + "/prop_rules", propRulesHash);
-		propRulesHash = prop_rules.hash;
 		rulesState = prop_rules.GetLogicState(ThemeInfo.current.stateFlags);
 	}
 

@@ -88,7 +88,7 @@ public class GameOverTests : GameTest
 		Engine.Frames(60);
 		Assert.Equal(30, GameData.GetTotalCoinCount());
 		Assert.True(Shown("HUD/Game"));
-		Assert.Equal(2500, GameData.travelledDistance);
+		Assert.InRange(GameData.travelledDistance, 2501f, 2560f);	// on from 2500
 
 		EndRun(2800);
 		Assert.False(Shown(Over + "ReviveDialog"));

@@ -32,10 +32,11 @@ public class WorldGenerationTests : GameTest
 		Game.StartGameIntro();
 	}
 
-	static void NextRunWithSeed(int seed)
+	static void NextRunWithSeed(int seed, string rulesHash = null)
 	{
 		var replay = new BrakesReplay();
 		replay.worldInfo.seed = seed;
+		replay.worldInfo.rulesHash = rulesHash;
 		BrakesReplayManager.ViewThisReplayNext(replay);
 		NextRun();
 	}
@@ -112,9 +113,8 @@ public class WorldGenerationTests : GameTest
 	public void AReversedSectionIsTurnedAndJoinedByItsEndPoint()
 	{
 		Launch();
-		// A run on cached rules of another version, as a replay of it would ask.
-		WorldBuilder.rulesHash = CacheRules("Level -> -Curve Straight\n");
-		NextRun();
+		// A replay of a run on cached rules of another version.
+		NextRunWithSeed(0, CacheRules("Level -> -Curve Straight\n"));
 		WorldSection curve = Builder.GetFirstSection();
 		Assert.Equal("Curve(Clone) Straight(Clone) Curve(Clone)", curve.name + " " + curve.next.name + " " + curve.next.next.name);
 		Assert.True(curve.reversed && curve.next.next.reversed && !curve.next.reversed);
@@ -132,8 +132,7 @@ public class WorldGenerationTests : GameTest
 	{
 		Launch();
 		ThemeInfo.SetTheme(theme);
-		WorldBuilder.rulesHash = CacheRules("Level -> [Snow] Bridge | [Suburbs] Straight\n");
-		NextRun();
+		NextRunWithSeed(0, CacheRules("Level -> [Snow] Bridge | [Suburbs] Straight\n"));
 		Builder.ForEachActiveSection(w => Assert.Equal(only, w.name));
 	}
 
@@ -146,8 +145,8 @@ public class WorldGenerationTests : GameTest
 		WorldBuilderRecordingInfo info = BrakesReplay.LoadFromMemory(BrakesReplayManager.currentReplay.SaveDataToMemory()).worldInfo;
 		Assert.Equal(WorldBuilder.rngSeed, info.seed);
 		Assert.Equal(32, info.rulesHash.Length);
-		Assert.Equal(WorldBuilder.rulesHash, info.rulesHash);
-		Assert.Equal(WorldBuilder.propRulesHash, info.propRulesHash);
+		Assert.Equal(WorldBuilder.GetRules().hash, info.rulesHash);
+		Assert.Equal(WorldBuilder.GetPropRules().hash, info.propRulesHash);
 		Assert.True(info.VerifyRulesCanLoad());
 
 		string current = info.rulesHash;

@@ -397,7 +397,8 @@ namespace UnityEngine
 				if (!mb.m_Destroyed && mb.awoken && mb.gameObject.activeInHierarchy) Call(mb, message, args);
 		}
 
-		/// <summary>The active objects as an indented tree, with texts and button states.</summary>
+		/// <summary>The active objects as an indented tree, with texts, button states and where objects
+		/// outside the UI stand (those off their parent's place).</summary>
 		public static string Dump()
 		{
 			var sb = new StringBuilder();
@@ -411,6 +412,7 @@ namespace UnityEngine
 			if (text != null && text.enabled) sb.Append(" \"").Append((text.text ?? "").Replace("\n", "\\n")).Append('"');
 			Button b = t.GetComponent<Button>();
 			if (b != null) sb.Append(b.IsInteractable() && b.enabled ? " [button]" : " [button, not interactable]");
+			if (!(t is RectTransform) && t.localPosition != Vector3.zero) sb.Append(" at ").Append(t.position);
 			sb.Append('\n');
 			foreach (Transform c in t.m_Children.ToArray()) if (c.gameObject.activeSelf) Dump(c, depth + 1, sb);
 		}
