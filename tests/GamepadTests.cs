@@ -37,6 +37,34 @@ public class GamepadTests : GameTest
 	}
 
 	[Fact]
+	public void TheStickReachesEveryButtonOfTheMainMenu()
+	{
+		Launch();
+		GameData.travelledDistance = 400;
+		GameData.ApplySessionStats();
+		GameData.Save();
+		Engine.Reset();
+		Launch();
+		Engine.Click(10, 10);
+		Engine.Frames(30);
+		Engine.SetJoystickNames("Xbox Wireless Controller");
+		// The pad's Y axis is inverted: Y+ moves down.
+		var reached = new System.Collections.Generic.HashSet<string>();
+		foreach (string move in new[] { "Y+", "X+", "X+", "Y-", "Y-", "Y-", "Y-", "X-", "X-", "X-", "Y-" })
+		{
+			Engine.SetAxis(move[0] + " axis", move[1] == '+' ? 0.8f : -0.8f);
+			Engine.Frame();
+			Engine.SetAxis(move[0] + " axis", 0);
+			Engine.Frames(10);
+			GameObject selected = Gamepad.GetCurrentlySelected();
+			reached.Add(selected.transform.parent.name + "/" + selected.name);
+		}
+		foreach (string button in new[] { "Start/Play", "Start/Empty", "Customization/MapButton", "NotificationArea/Item(Clone)",
+			"Customization/ShopButton", "Main/IAPShopButton", "Main/SettingsButton", "Main/CompassButton" })
+			Assert.Contains(button, reached);
+	}
+
+	[Fact]
 	public void StickMovesAlongLinkedButtonsUntilATouch()
 	{
 		// A row built here, on scene 1's event system.

@@ -70,6 +70,21 @@ public class PackTests : GameTest
 		Assert.False(Active(""));
 	}
 
+	[Fact]
+	public void TheHalloweenPackWearsItsLocationsBackgroundBackFromAnItem()
+	{
+		// As the Halloween notification's tap opens it.
+		Open("pack.halloween2");
+		PackScreen.packSkin = 11;
+		Assert.True(Engine.Tap(Cells + "/Stub"));
+		Engine.Frames(5);
+		Assert.True(Engine.Tap("HUD/ShopPanel/Back"));
+		Engine.Frames(5);
+		Assert.Equal("Halloween Pack", TextAt(Pack + "/Header/Text"));
+		Assert.Equal("SpookyHollow_Background", Engine.Find(Pack + "/BG").GetComponent<Image>().sprite.name);
+		Assert.DoesNotContain(Engine.Log, l => l.Contains("Exception"));
+	}
+
 	[Theory]
 	[InlineData(4000000, 1000000, "Save 20%", true)]
 	[InlineData(4000000, -1, "", true)]		// an item without a price
