@@ -276,6 +276,7 @@ public class GameOverScreen : MonoBehaviour
 			{
 				bestDistanceReward.SetActive(!bestDistanceAwarded);
 				GameData.AddPresentCoins(COINS_FOR_REVIVE);
+				CommonScreen.instance.UpdateCoinDisplay();
 				bestDistanceAwarded = true;
 				Analytics.NewBest(GameData.GetTravelledDistanceMax());
 			}

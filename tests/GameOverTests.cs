@@ -48,6 +48,7 @@ public class GameOverTests : GameTest
 		Assert.Equal("Best: 600 m", TextAt(Over + "Distances/Best"));
 		Assert.True(Shown(Over + "Distances/BestDistanceReward"));
 		Assert.Equal(20, GameData.GetTotalCoinCount());
+		Assert.Equal("20", TextAt("HUD/CommonScreen/Coins"));
 		Assert.Contains("\"coins\":20,", System.IO.File.ReadAllText(System.IO.Path.Combine(saveFolder, "savegame.json")));
 
 		// Back from another screen nothing is applied or paid again; a sign-in now reports the run.
