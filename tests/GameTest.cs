@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 
 /// <summary>
@@ -28,6 +30,16 @@ public abstract class GameTest : IDisposable
 	{
 		Engine.LoadScene(0);
 		Engine.Frames(200);
+	}
+
+	/// <summary>A free port on this machine's loopback, for a stand-in server.</summary>
+	protected static int FreePort()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
 	}
 
 	protected static string TextAt(string path)

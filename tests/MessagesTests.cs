@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -106,10 +104,7 @@ public class MessagesTests : GameTest
 		string file = Path.Combine(Directory.CreateDirectory(saveFolder).FullName, "messages.json");
 		File.WriteAllText(file, "[{\"id\":\"Coins\",\"template\":\"simple\",\"data\":{\"type\":\"earn\"},\"colors\":{\"banner\":[1,0.5,0,1]}}," +
 			"{\"id\":\"Van\",\"template\":\"xpromo\",\"action\":{\"type\":\"Store\",\"data\":{\"type\":\"vehicle\",\"id\":\"brakes.vehicle.minivan\"}}}]");
-		var free = new TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		var server = new ReplayServer(((IPEndPoint)free.LocalEndpoint).Port) { MessagesFile = file };
-		free.Stop();
+		var server = new ReplayServer(FreePort()) { MessagesFile = file };
 		server.Start();
 		Environment.SetEnvironmentVariable("MESSAGES_SERVER_URL", "http://127.0.0.1:" + server.Port);
 		try

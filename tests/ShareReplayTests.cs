@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -25,10 +24,7 @@ public class ShareReplayTests : GameTest
 	// Points the game at a free port on this machine.
 	static int UseFreePort()
 	{
-		var l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
+		int port = FreePort();
 		Environment.SetEnvironmentVariable("REPLAY_SERVER_URL", "http://127.0.0.1:" + port);
 		return port;
 	}
