@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// The game's missions: for rank r, finish 3(r+1) runs, travel 1000(r+1)² m and collect 50(r+1)²
-/// coins in all; each pays coins when its completion is dismissed, and each rank-up pays a bonus.
+/// The game's missions: for rank r, finish 3(r+1) runs and travel 1000(r+1)² m in all; each pays
+/// coins when its completion is dismissed, and each rank-up pays a bonus.
 /// </summary>
 public class BrakesMissions : MissionsSystem
 {
@@ -30,8 +30,7 @@ public class BrakesMissions : MissionsSystem
 		int n = rank + 1;
 		return new Mission[] {
 			NewMission("runs", 3 * n, 10 * n),
-			NewMission("distance", 1000 * n * n, 20 * n),
-			NewMission("coins", 50 * n * n, 20 * n)
+			NewMission("distance", 1000 * n * n, 20 * n)
 		};
 	}
 

@@ -384,8 +384,11 @@ public class BrakesOffers {
 	}
 
 	static void GoToShop() {
+		// The game over's flow waits until the shop opens, and goes on where it was when the shop is left.
+		popupRewardOfferQueued = true;
 		// Uses real-time seconds so the screen change still happens while timeScale is zero.
 		Global.After(new WaitForSecondsRealtime(0.1f), ()=>{
+			popupRewardOfferQueued = false;
 			HUDManager.instance.GoToScreen(HUDManager.Screen.IAPShop);
 		});
 	}

@@ -189,7 +189,6 @@ public static class GameData
 
 		BrakesMissions.AddStat("runs");
 		BrakesMissions.AddStat("distance", (long)travelledDistance);
-		BrakesMissions.AddStat("coins", coinsCollected);
 	}
 
 	/// <summary>

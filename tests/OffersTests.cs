@@ -132,6 +132,25 @@ public class OffersTests : GameTest
 		Assert.Equal(expected, feedback + "|" + GameData.GetTotalCoinCount() + "|" + GameData.GetTravelledDistanceTotal());
 	}
 
+	[Fact]
+	public void AnOffersShopStaysOnTopAndBackGoesOnThroughOneMapStep()
+	{
+		Launch();
+		GameOver(500, "F");
+		Engine.Tap(Dialog + "Buttons/Button(Clone)");
+		Engine.Frames(30);
+		Assert.True(Engine.Find("HUD/IAPShop").activeSelf && !WorldMap.open);
+		Engine.Tap("HUD/IAPShop/Back");
+		for (int i = 0; i < 40; i++)
+		{
+			Engine.Frames(10);
+			foreach (string b in new[] { "MilestonePopup/Panel/Options/Done", "UnlockPopup/Panel/Close", "Continue" })
+				Engine.Tap("WorldMap/Canvas/" + b);
+		}
+		Assert.Single(Engine.Log, l => l.Contains("screen=Map"));
+		Assert.True(LogHas("GameOverBannerDisplayed"));
+	}
+
 	[Theory]
 	[InlineData("fb.armor.1", "Purchased", "offer_armor_small")]
 	[InlineData("fb.shield.2", "Purchased", "offer_shield_large")]

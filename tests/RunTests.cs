@@ -33,6 +33,16 @@ public class RunTests : GameTest
 	}
 
 	[Fact]
+	public void TheFirstRanksMissionsCompleteFromPlayAndTheRankRises()
+	{
+		System.IO.Directory.CreateDirectory(saveFolder);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(saveFolder, "missions.json"), "{\"stats\":{\"runs\":2,\"distance\":980}}");
+		Launch();
+		Run(60);
+		Assert.Equal("Finish 6 runs", MissionsSystem.GetCurrentMissions()[0].desc);
+	}
+
+	[Fact]
 	public void AGhostRaceMovesTheLastRunsGhostAlongItsFrames()
 	{
 		Launch();
