@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The overlay shared by the menus and the game: the coin count and the distance label.
+/// The overlay shared by the menus and the game: the coin count and the distance label, which shows
+/// the run's distance in whole metres while a run of the player's is on.
 /// </summary>
 public class CommonScreen : MonoBehaviour
 {
@@ -19,6 +20,12 @@ public class CommonScreen : MonoBehaviour
 	void OnEnable()
 	{
 		UpdateCoinDisplay();
+	}
+
+	void Update()
+	{
+		if (GameManager.gameStarted && !GameManager.gameOver && !BrakesReplayManager.PlayingReplay())
+			distanceLabel.text = GameData.travelledDistance.ToString("F0");
 	}
 
 	public void UpdateCoinDisplay()

@@ -101,7 +101,8 @@ public class GameManager : MonoBehaviour
 
 	/// <summary>
 	/// Starts a run with the player's vehicle: the world is built ahead of it. The run's session opens
-	/// at 0, or goes on from the revived distance that GameData.Revive was given.
+	/// at 0, or goes on from the revived distance that GameData.Revive was given. While a replay is
+	/// watched the vehicle is a ghost, so the game over does not count the run.
 	/// </summary>
 	public void StartGameIntro()
 	{
@@ -116,6 +117,7 @@ public class GameManager : MonoBehaviour
 		reviving = false;
 		SpecialWindow.selectedAbility = VehicleInfoSet.instance.data[GameData.GetVehicle()].specialAbility;
 		bestDistanceAtStart = GameData.GetTravelledDistanceMax();
+		playerVehicle.bGhost = BrakesReplayManager.PlayingReplay();
 		ShowVehicle();
 		playerVehicle.abilityManager.Begin();
 		WorldBuilder.instance.StartBuild(playerVehicle.transform);

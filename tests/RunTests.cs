@@ -49,4 +49,23 @@ public class RunTests : GameTest
 		Assert.Equal(BrakesReplayManager.ghostReplay.frames[^1].position, ghost.position);
 		Assert.True(BrakesReplayManager.ChallengingReplay());
 	}
+
+	[Fact]
+	public void AWatchedReplayShowsItsDistanceAndCountsNothing()
+	{
+		Launch();
+		Run(150);
+		string save = System.IO.File.ReadAllText(System.IO.Path.Combine(saveFolder, "savegame.json"));
+		string distance = TextAt(Over + "Distances/Last");
+		Assert.True(Engine.Tap(Over + "Replay"));
+		Engine.Frames(400);
+		Engine.Show("HUD/Crashed");
+		Engine.Tap("HUD/Crashed/EndButton");
+		Engine.Frames(60);
+		Engine.Tap(Over + "PopupOfferDialog/Dialog/Close");
+		Engine.Frames(30);
+		Assert.Equal(distance, TextAt(Over + "Distances/Last"));
+		Assert.Equal(save, System.IO.File.ReadAllText(System.IO.Path.Combine(saveFolder, "savegame.json")));
+		Assert.False(LogHas("NewBest"));
+	}
 }
