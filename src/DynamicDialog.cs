@@ -92,6 +92,7 @@ public class DynamicDialog
 	protected void Close(int result)
 	{
 		root.gameObject.SetActive(false);
+		Gamepad.PopFirstButtonForNavigation();
 		Action<int> callback = onResult;
 		Action action = (actions != null && result - resultOffset >= 0) ? actions[result - resultOffset] : null;
 		onResult = null;
@@ -125,6 +126,9 @@ public class DynamicDialog
 			buttons[i].gameObject.SetActive(i < buttonCount);
 		}
 
+		// The pad's selection goes to the first button (Close when there is none) until Close gives it back.
+		if (!active)
+			Gamepad.PushFirstButtonForNavigation(buttonCount > 0 ? buttons[0] : closeButton);
 		root.gameObject.SetActive(true);
 	}
 

@@ -174,7 +174,7 @@ public class PackScreen : MonoBehaviour
     void OnEnable()
     {
         StoreManager.TransactionUpdateEvent += OnTransactionUpdate;
-        Gamepad.SetFirstButtonForNavigation(backBtn);
+        Gamepad.PushFirstButtonForNavigation(backBtn);
 
         // Resets the scroll position and forces a layout pass each time the screen opens, even if
         // the aspect ratio has not changed.
@@ -292,6 +292,7 @@ public class PackScreen : MonoBehaviour
         packPrice = -1;
         StoreManager.TransactionUpdateEvent -= OnTransactionUpdate;
         isTransacting = false;
+        Gamepad.PopFirstButtonForNavigation();
         //reset static variable
         lastTheme = -1;
     }

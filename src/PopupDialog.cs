@@ -43,11 +43,16 @@ public class PopupDialog : MonoBehaviour
 	public void Show(System.Action<int> onResult = null)
 	{
 		this.onResult = onResult;
+		// The pad's selection goes to the first button (Close when there is none) until Dismiss gives it back.
+		if (!gameObject.activeSelf)
+			Gamepad.PushFirstButtonForNavigation(buttons.Length > 0 ? buttons[0] : closeButton);
 		gameObject.SetActive(true);
 	}
 
 	public void Dismiss()
 	{
+		if (gameObject.activeSelf)
+			Gamepad.PopFirstButtonForNavigation();
 		gameObject.SetActive(false);
 	}
 

@@ -65,6 +65,25 @@ public class GamepadTests : GameTest
 	}
 
 	[Fact]
+	public void APopupAndThePackScreenTakeThePadsSelectionAndGiveItBack()
+	{
+		Launch();
+		GameData.travelledDistance = 400;
+		GameData.ApplySessionStats();
+		Engine.Click(10, 10);
+		Engine.Frames(30);
+		Engine.SetJoystickNames("Xbox Wireless Controller");
+		Assert.True(Engine.Tap("HUD/TransitionsMenu/Main/NotificationArea/Item(Clone)"));
+		Engine.Frames(2);
+		Press(KeyCode.JoystickButton0);
+		Assert.True(LogHas("NotificationOffer tag=FailyMilesOffer accepted=False"));
+		AllPacksScreen.handleOpenPack("pack.starter");
+		Engine.Frames(2);
+		Press(KeyCode.JoystickButton1);
+		Assert.Same(Engine.Find("HUD/TransitionsMenu/Main/ButtonRow/Start/Play"), Gamepad.GetCurrentlySelected());
+	}
+
+	[Fact]
 	public void StickMovesAlongLinkedButtonsUntilATouch()
 	{
 		// A row built here, on scene 1's event system.
