@@ -146,12 +146,7 @@ public class GameOverTests : GameTest
 		}
 		XPromo.instance.loaded = XPromo.instance.available = setup == "xpromo";
 		EndRun(400);
-		for (int i = 0; i < 40; i++)	// through the map step's distance update
-		{
-			Engine.Frames(10);
-			foreach (string b in new[] { "MilestonePopup/Panel/Options/Done", "UnlockPopup/Panel/Close", "Continue" })
-				Engine.Tap("WorldMap/Canvas/" + b);
-		}
+		TapThroughMap();
 
 		var shown = new System.Collections.Generic.List<string>();
 		foreach (Transform b in Engine.Find(Over + "Banners/Content").transform)

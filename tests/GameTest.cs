@@ -42,6 +42,17 @@ public abstract class GameTest : IDisposable
 		return port;
 	}
 
+	/// <summary>Taps through the map step's distance update: its milestones, unlocks and Continue.</summary>
+	protected static void TapThroughMap()
+	{
+		for (int i = 0; i < 40; i++)
+		{
+			Engine.Frames(10);
+			foreach (string b in new[] { "MilestonePopup/Panel/Options/Done", "UnlockPopup/Panel/Close", "Continue" })
+				Engine.Tap("WorldMap/Canvas/" + b);
+		}
+	}
+
 	protected static string TextAt(string path)
 	{
 		return Engine.Find(path).GetComponent<UnityEngine.UI.Text>().text;

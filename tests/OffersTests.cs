@@ -141,12 +141,7 @@ public class OffersTests : GameTest
 		Engine.Frames(30);
 		Assert.True(Engine.Find("HUD/IAPShop").activeSelf && !WorldMap.open);
 		Engine.Tap("HUD/IAPShop/Back");
-		for (int i = 0; i < 40; i++)
-		{
-			Engine.Frames(10);
-			foreach (string b in new[] { "MilestonePopup/Panel/Options/Done", "UnlockPopup/Panel/Close", "Continue" })
-				Engine.Tap("WorldMap/Canvas/" + b);
-		}
+		TapThroughMap();
 		Assert.Single(Engine.Log, l => l.Contains("screen=Map"));
 		Assert.True(LogHas("GameOverBannerDisplayed"));
 	}

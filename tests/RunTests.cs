@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +13,12 @@ public class RunTests : GameTest
 		Engine.Frames(30);
 		Assert.True(Engine.Tap("HUD/TransitionsMenu/Landing/Play"));
 		Engine.Frames(frames);
+		Crash();
+	}
+
+	// The crash, End, and the game over's offer closed.
+	static void Crash()
+	{
 		Engine.Show("HUD/Crashed");
 		Engine.Tap("HUD/Crashed/EndButton");
 		Engine.Frames(60);
@@ -35,8 +42,8 @@ public class RunTests : GameTest
 	[Fact]
 	public void TheFirstRanksMissionsCompleteFromPlayAndTheRankRises()
 	{
-		System.IO.Directory.CreateDirectory(saveFolder);
-		System.IO.File.WriteAllText(System.IO.Path.Combine(saveFolder, "missions.json"), "{\"stats\":{\"runs\":2,\"distance\":980}}");
+		Directory.CreateDirectory(saveFolder);
+		File.WriteAllText(Path.Combine(saveFolder, "missions.json"), "{\"stats\":{\"runs\":2,\"distance\":980}}");
 		Launch();
 		Run(60);
 		Assert.Equal("Finish 6 runs", MissionsSystem.GetCurrentMissions()[0].desc);
@@ -65,17 +72,13 @@ public class RunTests : GameTest
 	{
 		Launch();
 		Run(150);
-		string save = System.IO.File.ReadAllText(System.IO.Path.Combine(saveFolder, "savegame.json"));
+		string save = File.ReadAllText(Path.Combine(saveFolder, "savegame.json"));
 		string distance = TextAt(Over + "Distances/Last");
 		Assert.True(Engine.Tap(Over + "Replay"));
 		Engine.Frames(400);
-		Engine.Show("HUD/Crashed");
-		Engine.Tap("HUD/Crashed/EndButton");
-		Engine.Frames(60);
-		Engine.Tap(Over + "PopupOfferDialog/Dialog/Close");
-		Engine.Frames(30);
+		Crash();
 		Assert.Equal(distance, TextAt(Over + "Distances/Last"));
-		Assert.Equal(save, System.IO.File.ReadAllText(System.IO.Path.Combine(saveFolder, "savegame.json")));
+		Assert.Equal(save, File.ReadAllText(Path.Combine(saveFolder, "savegame.json")));
 		Assert.False(LogHas("NewBest"));
 	}
 }
