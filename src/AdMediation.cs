@@ -98,6 +98,7 @@ public class AdMediation : MonoBehaviour
 		rewardVideoClosedCallback = onClosed;
 		// Armed here and cleared by the open or start event; ShowRewardAdTimeout reads it.
 		bShouldTimeOut = true;
+		Global.instance.StartCoroutine (ShowRewardAdTimeout ());
 		GalriTraUtils.THIS.CallShowVideoRewarded(rewardName, rewardAmount);
 	}
 	
@@ -133,6 +134,9 @@ public class AdMediation : MonoBehaviour
 	
 	private void OnApplicationPause(bool isPaused)
 	{
+		// An ad that opens pauses the game, as its open event would.
+		if (isPaused)
+			bShouldTimeOut = false;
 	}
 	
 	public static Action HandleOnRewardedVideoInitSuccess;

@@ -13,9 +13,9 @@ public class BrakesLocalNotificationsService : LocalNotificationsService
 		base.CreateLocalNotifications();
 
 		TimeSpan time = GameData.TimeToNextPresent();
-		// A gift notification is made only when the next present is already due, meaning the time
-		// left is zero or less.
-		if(time.TotalMilliseconds <= 0)
+		// A gift notification is made only while the next present is still to come, for the time
+		// it becomes due.
+		if(time.TotalMilliseconds > 0)
 		{
 			CreateGiftNotification(time, Translation.Get("pushnotifications.gift"), Translation.Get("pushnotifications.gift.action"));
 		}

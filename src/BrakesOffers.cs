@@ -32,8 +32,9 @@ public class BrakesOffers {
 		popup.body = "t9n:offerwall."+freeMsgID+".desc";
 		popup.icon = new DraranorMessages.ImageInfo(OFFERS_DIRECTORY + img, true);
 		popup.buttons = new DraranorMessages.Popup.ButtonInfo[] { new DraranorMessages.Popup.ButtonInfo(new DraranorMessages.ImageInfo("res:Common/Offers/Images/ad", true), ()=>{
-			ShowPopupRewardAd(onAdReward, "Home_Screen", "Seconds", 20);
-			IncrementStat(statFreeID);
+			// The free offer is used only when its video starts.
+			if(ShowPopupRewardAd(onAdReward, "Home_Screen", "Seconds", 20))
+				IncrementStat(statFreeID);
 		}) };
 
 		// The free ad offer stays eligible only while its free stat is still zero, i.e. at most
@@ -379,8 +380,8 @@ public class BrakesOffers {
 		StoreManager.TransactionUpdateEvent += OnTransactionUpdate;
 		
 		Global.instance.StartCoroutine(TimeOut());
-		StoreManager.RequestProductPayment(product_id);
 		popupRewardOfferQueued = true;
+		StoreManager.RequestProductPayment(product_id);
 	}
 
 	static void GoToShop() {

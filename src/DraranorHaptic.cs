@@ -10,12 +10,14 @@ public class DraranorHaptic
         AndroidJavaObject vib = activity.jo.Call<AndroidJavaObject>("getCurrentFocus");
         // The constant chooses the feedback kind; the return value is ignored, so a view that
         // declines feedback fails silently.
-        vib.Call<bool>("performHapticFeedback", 1); //VIRTUAL_KEY
+        if (vib != null)
+            vib.Call<bool>("performHapticFeedback", 1); //VIRTUAL_KEY
     }
     
     public static void Long() {
         android.app.Activity activity = android.app.Activity.current;
         AndroidJavaObject vib = activity.jo.Call<AndroidJavaObject>("getCurrentFocus");
-        vib.Call<bool>("performHapticFeedback", 0); //LONG_PRESS
+        if (vib != null)
+            vib.Call<bool>("performHapticFeedback", 0); //LONG_PRESS
     }
 }

@@ -672,7 +672,7 @@ public class GameOverScreen : MonoBehaviour
 		}
 		
 		var timeTillNextPresent = GameData.TimeToNextPresent();
-		presentNextRewardText.text = timeTillNextPresent.Minutes <= 0 ? "READY!" : Translation.Format ("gameoverscreen.tillnextpresent", timeTillNextPresent.Hours, timeTillNextPresent.Minutes);
+		presentNextRewardText.text = timeTillNextPresent.TotalMinutes <= 0 ? "READY!" : Translation.Format ("gameoverscreen.tillnextpresent", timeTillNextPresent.Hours, timeTillNextPresent.Minutes);
 		
 		shareMenuRoot             = transform.Find("ShareMenu/Dialog/Options");
 		GameObject shareReplayKitObj = shareMenuRoot.Find("ReplayKit").gameObject;

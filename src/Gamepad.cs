@@ -140,7 +140,7 @@ public class Gamepad : MonoBehaviour
         instance.firstSelectedButtonForNavigation = firstButton;
         instance.bHighlightSelected = true;
 
-        if (UsingGamepad())
+        if (UsingGamepad() && firstButton != null)
             firstButton.Select();
     }
 

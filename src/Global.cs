@@ -284,6 +284,10 @@ public class Global : MonoBehaviour
 				intent.Call<AndroidJavaObject>("addFlags", 0x00080001).Dispose(); //FLAG_ACTIVITY_NEW_DOCUMENT | FLAG_GRANT_READ_URI_PERMISSION
 				intent.Call<AndroidJavaObject>("setType", "image/jpeg").Dispose();
 				intent.Call<AndroidJavaObject>("putExtra", "android.intent.extra.STREAM", imageURI).Dispose();
+				imageURI.Dispose();
+				imageFile.Dispose();
+				currentActivity.Dispose();
+				unityPlayer.Dispose();
 			}
 			else
 			{
@@ -295,6 +299,7 @@ public class Global : MonoBehaviour
 			
 			var jChooser = intent.CallStatic<AndroidJavaObject>("createChooser", intent, null);
 			android.app.Activity.current.startActivity(jChooser);
+			jChooser.Dispose();
 		}
 	}
 

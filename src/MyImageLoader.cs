@@ -39,10 +39,19 @@ public class MyImageLoader : MonoBehaviour
 
         
         yield return www;
-        var myFormattedBytes = www.texture.EncodeToPNG();
+        // One texture, from the downloaded bytes; a failed request or data that is no image shows nothing.
+        Texture2D texture = new Texture2D(2, 2);
+        bool isImage = string.IsNullOrEmpty(www.error) && texture.LoadImage(www.bytes);
+        www.Dispose();
+        if (!isImage)
+        {
+            Destroy(texture);
+            yield break;
+        }
+        var myFormattedBytes = texture.EncodeToPNG();
         string strVs = System.Text.Encoding.UTF8.GetString(myFormattedBytes);
         Debug.LogError("MelvaTo: " + strVs);
-        spr = Sprite.Create(www.texture, new Rect(0f, 0f, (float)www.texture.width, (float)www.texture.height), new Vector2(0f, 0f));
+        spr = Sprite.Create(texture, new Rect(0f, 0f, (float)texture.width, (float)texture.height), new Vector2(0f, 0f));
         gameObject.GetComponent<UnityEngine.UI.Image>().sprite = spr;
     }
 

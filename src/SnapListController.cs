@@ -35,7 +35,7 @@ public class SnapListController : MonoBehaviour, IDragHandler, IBeginDragHandler
     RectTransform rect;
 
     
-    private float posZero { get { return rect.position[axis] - rect.sizeDelta[axis] / 2; } }
+    private float posZero { get { return rect.position[axis]; } }
 
     /// <summary>
     /// One full step of travel is two radii, e.g. with radius 200 a position of 100 gives 0.25.
@@ -144,8 +144,8 @@ public class SnapListController : MonoBehaviour, IDragHandler, IBeginDragHandler
             return;
         }
 
-        // Measured from the rect's lower edge along the axis, so only taps more than one radius
-        // from that edge trigger a step.
+        // Measured from the rect's centre along the axis, so only taps more than one radius
+        // from the centre trigger a step, toward the side tapped.
         float distanceFromCenter = e.position[axis] - posZero;
 
         if (onDirectionIncrement != null && Mathf.Abs(distanceFromCenter) > incrementRadius)

@@ -118,6 +118,7 @@ public class Splash : MonoBehaviour
             yield return 0;
 
         sceneLoad = SceneManager.LoadSceneAsync(nextScene);
+        sceneLoad.allowSceneActivation = false;
 
         while (!skyboxLoaded)
             yield return 0;

@@ -177,8 +177,8 @@ public class StartScreen : MonoBehaviour
 
 		var present = splashUI.transform.Find("Present/Text").GetComponent<Text>();
         System.TimeSpan timeToNext = GameData.TimeToNextPresent();
-        // Only the minutes part is checked, so 1 h 0 min left still reads as ready.
-        if (timeToNext.Minutes <= 0)
+        // Ready once no time is left, hours included.
+        if (timeToNext.TotalMinutes <= 0)
             present.text = Translation.Get("common.ready");
         else
             present.text = Translation.Format("gameoverscreen.tillnextpresent", timeToNext.Hours, timeToNext.Minutes);

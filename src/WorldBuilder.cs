@@ -490,7 +490,7 @@ public class WorldBuilder : MonoBehaviour
 		// Returns the first section whose end lies beyond z; the last section is returned whenever
 		// no earlier one matches, including z past the end of the world.
 		for (WorldSection worldSection = firstSection; worldSection != lastSection; worldSection = worldSection.next)
-			if (worldSection.endPoint.position.z > z)
+			if (worldSection.GetEndPoint().position.z > z)
 				return worldSection;
 		return lastSection;
 	}

@@ -544,10 +544,10 @@ public class WorldMap : MonoBehaviour
                 {
                     // Show all remaining milestones
                     for (int j = 0; j < locationMilestones[currentLocIdx+1].Length; j++) { locationMilestones[currentLocIdx+1][j].SetLocked(false); }
-
-                    // Look at next location only after showing all remaining milestones
-                    currentLocation.SetSelected(false);
                 }
+
+                // Look at next location only after showing all remaining milestones
+                currentLocation.SetSelected(false);
                 if (nextLocation != null)
                 {
 
@@ -622,11 +622,13 @@ public class WorldMap : MonoBehaviour
         } else {
             CreateInitialState(null);
         }
-        // ShowDistanceUpdate hides these controls, and this re-shows them straight after, so the
-        // opening path always ends with Continue hidden and Back and dragging enabled.
-        continueBtnObj.SetActive(false);
-        scrollview.enabled = true;
-        backBtnObj.SetActive(true);
+        // ShowDistanceUpdate hides these controls until its progress is applied; otherwise the map
+        // opens with Continue hidden and Back and dragging enabled.
+        if (state != State.TransitionLocked) {
+            continueBtnObj.SetActive(false);
+            scrollview.enabled = true;
+            backBtnObj.SetActive(true);
+        }
     }
 
     void OpenMapLocation(int index)

@@ -246,6 +246,8 @@ public class WorldSection : MonoBehaviour {
         // Number of split meshes for this group; float.Epsilon keeps a zero span at one mesh
         // rather than zero. Example: orders 0 to 320 give ceil(320/150) = 3.
         int numMeshes = Mathf.CeilToInt(float.Epsilon + (zMax - zMin) / zSplitDistance);
+        // A forced rebake refills the cached meshes in place, so it makes no more splits than they hold.
+        if (bakedMeshes[bgIdx] != null) numMeshes = Mathf.Min(numMeshes, bakedMeshes[bgIdx].Length);
         // Instances per split mesh, rounded up so every instance lands in a mesh. Example: 10
         // instances over 3 meshes gives 4, 4 and 2.
         int combLoopCt = (combines[bgIdx].Count + numMeshes - 1) / numMeshes;
@@ -257,7 +259,8 @@ public class WorldSection : MonoBehaviour {
         var filteredRenders = (numMeshes > 0) ? (new VertexFilteredMeshInfo[numMeshes]) : null;
 
         for(int i=0; i<numMeshes; ++i) {
-          int offset = i * combLoopCt;
+          // Splits past the last instance are empty.
+          int offset = Mathf.Min(i * combLoopCt, combines[bgIdx].Count);
 
           // combine
           var setCombines = new CombineInstance[Mathf.Min((i+1)*combLoopCt,combines[bgIdx].Count)-offset];

@@ -42,6 +42,21 @@ public class AdsTests : GameTest
 		Assert.True(LogHas("Ads--HandleVideoClose"));
 	}
 
+	// An ad that never opens is settled 8 s on as closed and unrewarded; one that opens (the game
+	// pauses behind it) waits for its own result.
+	[Theory]
+	[InlineData(false, "closed NoReward0 ")]
+	[InlineData(true, "Trial1 closed ")]
+	public void AnAdThatNeverOpensTimesOut(bool opens, string expected)
+	{
+		GalriTraUtils sdk = ShowTrialAd();
+		if (opens) { Engine.Pause(true); Engine.Pause(false); }
+		Engine.Frames(250);
+		sdk.OnVideoRewarded();
+		sdk.OnVideoClosed();
+		Assert.Equal(expected, results);
+	}
+
 	// Restarts the run n times: X where an interstitial showed.
 	static string Restarts(int n, string rewardAfter = "")
 	{

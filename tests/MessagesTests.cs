@@ -82,7 +82,7 @@ public class MessagesTests : GameTest
 	[Theory]
 	[InlineData(true)]
 	[InlineData(false)]
-	public void GoingToTheBackgroundSchedulesTheGiftWhenDueAndFourReminders(bool presentDue)
+	public void GoingToTheBackgroundSchedulesTheGiftForWhenItIsDueAndFourReminders(bool presentDue)
 	{
 		Launch();
 		if (!presentDue)
@@ -90,8 +90,9 @@ public class MessagesTests : GameTest
 		int mark = Engine.Log.Count;
 		Engine.Pause(true);
 		var expected = new List<string> { "cancelAll()" };
-		if (presentDue)
-			expected.Add("schedule(1, 0, Your free present is ready!, Open)");
+		// The next present is six hours away (a moment less by now).
+		if (!presentDue)
+			expected.Add("schedule(1, 21599, Your free present is ready!, Open)");
 		int[] days = { 5, 10, 15, 30 };
 		for (int i = 0; i < 4; i++)
 			expected.Add($"schedule({100 + i}, {days[i] * 86400}, {Translation.Get("pushnotifications.faily.retention." + (i + 1))}, null)");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -112,11 +113,11 @@ public class OffersTests : GameTest
 	}
 
 	// The ad button with no ad ready, an ad closed unrewarded, and double miles rewarded:
-	// the feedback, then the coins and total distance saved.
+	// the feedback, then the coins and total distance saved, and whether the free armor offer is used.
 	[Theory]
-	[InlineData("", 500, "", "|0|0")]
-	[InlineData("", 500, "closed", "|0|0")]
-	[InlineData("F offer_faily_mile_club=1", 1500, "rewarded", "Distance doubled!|25|1500")]
+	[InlineData("", 500, "", "|0|0|0")]
+	[InlineData("", 500, "closed", "|0|0|1")]
+	[InlineData("F offer_faily_mile_club=1", 1500, "rewarded", "Distance doubled!|25|1500|1")]
 	public void AdButtonRewardsOnlyAWatchedAd(string setup, float distance, string sdk, string expected)
 	{
 		Launch();
@@ -129,7 +130,7 @@ public class OffersTests : GameTest
 		Assert.Equal("U", Locked);
 		string feedback = TextAt("HUD/GameOver/TransactionStatus/Text");
 		GameData.Load();
-		Assert.Equal(expected, feedback + "|" + GameData.GetTotalCoinCount() + "|" + GameData.GetTravelledDistanceTotal());
+		Assert.Equal(expected, feedback + "|" + GameData.GetTotalCoinCount() + "|" + GameData.GetTravelledDistanceTotal() + "|" + MissionsSystem.Stats.GetValueOrDefault("offer_armor_free"));
 	}
 
 	[Fact]

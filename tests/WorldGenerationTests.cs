@@ -159,6 +159,17 @@ public class WorldGenerationTests : GameTest
 		Assert.False(info.VerifyRulesCanLoad());
 	}
 
+	// With splits closer than a section's instances, the splits past its last instance bake empty.
+	[Fact]
+	public void SplitsPastTheLastInstanceBakeEmpty()
+	{
+		WorldSection.zSplitDistance = 0.01f;
+		Launch();
+		Game.StartGameIntro();
+		Assert.DoesNotContain(Engine.Log, l => l.Contains("Exception"));
+		Builder.ForEachActiveSection(w => Assert.NotNull(w.transform.Find("Bake_0")));
+	}
+
 	[Fact]
 	public void SectionsAndTheirBakesAreKeptUntilTheThemeChanges()
 	{

@@ -62,6 +62,9 @@ public class WorldMapTests : GameTest
 	{
 		LaunchWithSave(400, 2600);
 		GameManager.instance.worldMap.OpenMap(-1);
+		// Back and dragging wait for the update to be applied.
+		Engine.Frame();
+		Assert.False(On(Map + "Back") || Engine.Find(Map + "Area").GetComponent<ScrollRect>().enabled);
 		var seen = new List<string>();
 		for (int f = 0; f < 600; f++)
 		{
