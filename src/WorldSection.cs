@@ -247,7 +247,8 @@ public class WorldSection : MonoBehaviour {
         // rather than zero. Example: orders 0 to 320 give ceil(320/150) = 3.
         int numMeshes = Mathf.CeilToInt(float.Epsilon + (zMax - zMin) / zSplitDistance);
         // A forced rebake refills the cached meshes in place, so it makes no more splits than they hold.
-        if (bakedMeshes[bgIdx] != null) numMeshes = Mathf.Min(numMeshes, bakedMeshes[bgIdx].Length);
+        if (bakedMeshes[bgIdx] != null)
+          numMeshes = Mathf.Min(numMeshes, bakedMeshes[bgIdx].Length);
         // Instances per split mesh, rounded up so every instance lands in a mesh. Example: 10
         // instances over 3 meshes gives 4, 4 and 2.
         int combLoopCt = (combines[bgIdx].Count + numMeshes - 1) / numMeshes;
