@@ -94,7 +94,7 @@ public class GameOverScreen : MonoBehaviour
 	
 	private bool allowReplaysAndChallenges;
 	
-	private Stack<MissionSystemUpdateStub> missionUpdateQueue = new Stack<MissionSystemUpdateStub> ();
+	private Stack<MissionSystemUpdateStub> pendingMissionUpdates = new Stack<MissionSystemUpdateStub> ();
 	
 	private bool wasRecordingReplay;
 	private bool wasWatchingReplay;
@@ -574,7 +574,7 @@ public class GameOverScreen : MonoBehaviour
 				MissionsSystem.DoPendingMissionCompletes();
 				MissionsSystem.DoPendingRankUps();
 
-				while(missionUpdateQueue.Count > 0 || missionSystemDialog.active) yield return null;
+				while(pendingMissionUpdates.Count > 0 || missionSystemDialog.active) yield return null;
 			}
 			state = State.Main;
 		}
@@ -907,7 +907,7 @@ public class GameOverScreen : MonoBehaviour
 		}
 		else
 		{
-			missionUpdateQueue.Push(update);
+			pendingMissionUpdates.Push(update);
 		}
 	}
 	
@@ -928,7 +928,7 @@ public class GameOverScreen : MonoBehaviour
 		// The reward is given when the popup is dismissed, whatever the result value.
 		stub.onReward();
 		//after the pop up is dismissed, queue next one
-		if(missionUpdateQueue.Count > 0) StartCoroutine(QueueNextMissionPopup());
+		if(pendingMissionUpdates.Count > 0) StartCoroutine(QueueNextMissionPopup());
 	}
 	
 	IEnumerator QueueNextMissionPopup()
@@ -937,7 +937,7 @@ public class GameOverScreen : MonoBehaviour
 		// shown again.
 		yield return null;
 		
-		ShowMissionSystemUpdate(missionUpdateQueue.Pop());
+		ShowMissionSystemUpdate(pendingMissionUpdates.Pop());
 	}
 	
 	private void StartTransaction(string product)
@@ -1198,7 +1198,7 @@ public class GameOverScreen : MonoBehaviour
 		// Each step of the chain sets done to true in its callback, and sets it back to false once
 		// it has started the next request. The wait loop below ends when a step fails or the last
 		// step finishes.
-		System.Action<string> init_got_uri = delegate(string shareUrl) {
+		System.Action<string> onSubmitUri = delegate(string shareUrl) {
 			done = true;
 			if(String.IsNullOrEmpty(shareUrl))
 			{
@@ -1206,11 +1206,11 @@ public class GameOverScreen : MonoBehaviour
 				return;
 			}
 			DraranorHttp http = DraranorHttp.Request("GET", shareUrl);
-			http.onResponse = delegate(DraranorHttp obj) {
+			http.onResponse = delegate(DraranorHttp initResponse) {
 				done = true;
-				if(obj.errorMessage != null || String.IsNullOrEmpty(obj.text))
+				if(initResponse.errorMessage != null || String.IsNullOrEmpty(initResponse.text))
 				{
-					switch(obj.webException)
+					switch(initResponse.webException)
 					{
 						case WebExceptionStatus.NameResolutionFailure:
 							ShowSharingErrorMsg("Could not resolve server address", null, Translation.Get("popup.okay"));
@@ -1230,9 +1230,9 @@ public class GameOverScreen : MonoBehaviour
 					return;
 				}
 				
-				Dictionary<string, System.Object> process = Json.Deserialize(obj.text) as Dictionary<string, System.Object>;
+				Dictionary<string, System.Object> initReply = Json.Deserialize(initResponse.text) as Dictionary<string, System.Object>;
 				System.Object val = null;
-				if (process != null && process.TryGetValue("upgrade", out val))
+				if (initReply != null && initReply.TryGetValue("upgrade", out val))
 				{
 					// A value of upgrade that is anything other than false blocks the upload. A
 					// string value is shown as the message.
@@ -1248,7 +1248,7 @@ public class GameOverScreen : MonoBehaviour
 					}
 				}
 				val = null;
-				if (process != null && process.TryGetValue("error", out val))
+				if (initReply != null && initReply.TryGetValue("error", out val))
 				{
 					string error = (val is String) ? Translation.Str((String)val) : "Server refused upload.";
 					ShowSharingErrorMsg(error, null, Translation.Get("popup.okay"));
@@ -1257,7 +1257,7 @@ public class GameOverScreen : MonoBehaviour
 				val = null;
 				// The response must contain an upload target. Missing it and getting a reply that
 				// does not parse both count as a bad init response.
-				if (process == null || !process.TryGetValue("upload", out val))
+				if (initReply == null || !initReply.TryGetValue("upload", out val))
 				{
 					ShowSharingErrorMsg("Bad init response.", null, Translation.Get("popup.okay"));
 					return;
@@ -1272,7 +1272,7 @@ public class GameOverScreen : MonoBehaviour
 						val = null;
 						// An upload failure is reported to the onError target if the server gave
 						// one, and the user still sees an error either way.
-						if (process.TryGetValue("onError", out val))
+						if (initReply.TryGetValue("onError", out val))
 						{
 							DraranorHttp.Request (val, System.Text.Encoding.UTF8.GetBytes(uploadRequestResponse.errorMessage), "text/plain");
 						}
@@ -1281,7 +1281,7 @@ public class GameOverScreen : MonoBehaviour
 					}
 					
 					val = null;
-					if (!process.TryGetValue("onUploaded", out val))
+					if (!initReply.TryGetValue("onUploaded", out val))
 					{
 						ShowSharingErrorMsg("Error", null, Translation.Get("popup.okay"));
 						return;
@@ -1292,24 +1292,24 @@ public class GameOverScreen : MonoBehaviour
 					// content type.
 					byte[] responseData = uploadRequestResponse.text == null ? uploadRequestResponse.bytes : System.Text.Encoding.UTF8.GetBytes(uploadRequestResponse.text);
 					DraranorHttp confirmRequest = DraranorHttp.Request (val, responseData, uploadRequestResponse.response.ContentType);
-					confirmRequest.onResponse = delegate(DraranorHttp obj2) {
+					confirmRequest.onResponse = delegate(DraranorHttp confirmResponse) {
 						done = true;
-						if(obj2.errorMessage != null || String.IsNullOrEmpty(obj2.text))
+						if(confirmResponse.errorMessage != null || String.IsNullOrEmpty(confirmResponse.text))
 						{
 							ShowSharingErrorMsg("Error", null, Translation.Get("popup.okay"));
 							return;
 						}
-						Dictionary<string, System.Object> dict = MiniJSON.Json.Deserialize (obj2.text) as Dictionary<string, System.Object>;
+						Dictionary<string, System.Object> confirmReply = MiniJSON.Json.Deserialize (confirmResponse.text) as Dictionary<string, System.Object>;
 						
 						System.Object finalValue = null;
-						if (dict != null && dict.TryGetValue("error", out finalValue))
+						if (confirmReply != null && confirmReply.TryGetValue("error", out finalValue))
 						{
 							string error = (finalValue is String) ? Translation.Str((String)finalValue) : "Error validating upload.";
 							ShowSharingErrorMsg(error, null, Translation.Get("popup.okay"));
 							return;
 						}
 						finalValue = null;
-						if (dict == null || !dict.TryGetValue("url", out finalValue))
+						if (confirmReply == null || !confirmReply.TryGetValue("url", out finalValue))
 						{
 							ShowSharingErrorMsg("Error - Bad confirm response.", null, Translation.Get("popup.okay"));
 							return;
@@ -1321,11 +1321,11 @@ public class GameOverScreen : MonoBehaviour
 						replayShareSubject = "Faily Brakes";
 						replayShareBody = "Check out my score in Faily Brakes! {0}";
 						
-						if(dict.TryGetValue("subject", out finalValue))
+						if(confirmReply.TryGetValue("subject", out finalValue))
 						{
 							replayShareSubject = finalValue as String;
 						}
-						if(dict.TryGetValue("body", out finalValue))
+						if(confirmReply.TryGetValue("body", out finalValue))
 						{
 							replayShareBody = finalValue as String;
 						}
@@ -1344,7 +1344,7 @@ public class GameOverScreen : MonoBehaviour
 		};
 		
 		ShowSharingFeedback(Translation.Get("onlinereplays.contactingserver"));
-		CloudConfig.GetReplaySubmitUri(replay.Length, hash, init_got_uri);
+		CloudConfig.GetReplaySubmitUri(replay.Length, hash, onSubmitUri);
 
 		while(!done)
 		{
@@ -1368,18 +1368,18 @@ public class GameOverScreen : MonoBehaviour
 		});
 	}
 	
-	CanvasGroup                              cg;
+	CanvasGroup                              canvasGroup;
 	/// <summary>
 	/// All input is blocked through the CanvasGroup. Turning it back on also relinks gamepad
 	/// navigation, because buttons may have changed while it was off.
 	/// </summary>
 	void EnableInteraction(bool enable)
 	{
-		if(cg == null)
+		if(canvasGroup == null)
 		{
-			cg = GetComponent<CanvasGroup>();
+			canvasGroup = GetComponent<CanvasGroup>();
 		}
-		cg.interactable = enable;
+		canvasGroup.interactable = enable;
 		if(enable)
 		{
 			RefreshButtonsForNavigation();
