@@ -20,8 +20,6 @@ public class BrakesOffers {
 	static bool timeout = false;
 	static void AddPowerupOffers(string ID, string statID, string headerID, string freeMsgID, string paidMsgID, System.Action<string, int> onAdReward, System.Func<int> getCurrentPowerupsCount, string smlPackID, string lrgPackID, string img) {
 		
-		var getpwcount = getCurrentPowerupsCount;
-		
 		string statFreeID = "offer_"+statID+"_free";
 		string statSmallID = "offer_"+statID+"_small";
 		string statLargeID = "offer_"+statID+"_large";
@@ -50,8 +48,8 @@ public class BrakesOffers {
 		popup.buttons = new DraranorMessages.Popup.ButtonInfo[]{ new DraranorMessages.Popup.ButtonInfo("t9n:startscreen.powerups.buy", ()=>StartTransaction(smlPackID)), new DraranorMessages.Popup.ButtonInfo("t9n:common.shop", ()=>GoToShop()) };
 		// The small pack needs the free offer or a small pack already taken, no stock of this
 		// power-up, and a run under 1000 ft.
-		Func<bool> showFreeSmall = ()=> GetStat(statFreeID)+GetStat(statSmallID) > 0 && getpwcount() <= 0 && GameData.travelledDistance < DISTANCE_PACK_THRESHOLD;
-		OfferPopupController.AddOffer(ID+".sml", popup, showFreeSmall, 0f);
+		Func<bool> showSmall = ()=> GetStat(statFreeID)+GetStat(statSmallID) > 0 && getCurrentPowerupsCount() <= 0 && GameData.travelledDistance < DISTANCE_PACK_THRESHOLD;
+		OfferPopupController.AddOffer(ID+".sml", popup, showSmall, 0f);
 		
 		// powerup pack large
 		popup = new DraranorMessages.Popup();
@@ -61,8 +59,8 @@ public class BrakesOffers {
 		popup.buttons = new DraranorMessages.Popup.ButtonInfo[]{ new DraranorMessages.Popup.ButtonInfo("t9n:startscreen.powerups.buy", ()=>StartTransaction(lrgPackID)), new DraranorMessages.Popup.ButtonInfo("t9n:common.shop", ()=>GoToShop()) };
 		// The large pack needs a small or large pack already bought, no stock, and a run over 1000
 		// ft. At exactly 1000 ft neither pack qualifies.
-		Func<bool> showFreeLarge = ()=> GetStat(statSmallID)+GetStat(statLargeID) > 0 && getpwcount() <= 0 && GameData.travelledDistance > DISTANCE_PACK_THRESHOLD;
-		OfferPopupController.AddOffer(ID+".lrg", popup, showFreeLarge, 0f);
+		Func<bool> showLarge = ()=> GetStat(statSmallID)+GetStat(statLargeID) > 0 && getCurrentPowerupsCount() <= 0 && GameData.travelledDistance > DISTANCE_PACK_THRESHOLD;
+		OfferPopupController.AddOffer(ID+".lrg", popup, showLarge, 0f);
 	}
 	
 	/// <summary>
@@ -70,8 +68,8 @@ public class BrakesOffers {
 	/// database.
 	/// </summary>
 	static bool MapComplete() {
-		var endgame = ThemeMapDatabase.instance.GetFurthestDistance();
-		return GameData.GetTravelledDistanceTotal() >= endgame;
+		var furthestDistance = ThemeMapDatabase.instance.GetFurthestDistance();
+		return GameData.GetTravelledDistanceTotal() >= furthestDistance;
 	}
 	
 	public static void Setup() {
@@ -108,9 +106,9 @@ public class BrakesOffers {
 		Func<bool> showPackSml = ()=> {
 			// Offered once at least two free power-up offers have been counted in total, the
 			// player holds none of the four power-ups, and the run is under 1000 ft.
-			int count = GetStat("offer_armor_free")+GetStat("offer_shield_free")+GetStat("offer_lmg_free")+GetStat("offer_missiles_free");
+			int freeOfferCount = GetStat("offer_armor_free")+GetStat("offer_shield_free")+GetStat("offer_lmg_free")+GetStat("offer_missiles_free");
 			int powerupCount = GameData.GetTotalArmorCount()+GameData.GetTotalShieldCount()+GameData.GetTotalLMGCount()+GameData.GetTotalRocketCount();
-			return count >= 2 && powerupCount <= 0 && GameData.travelledDistance < DISTANCE_PACK_THRESHOLD;
+			return freeOfferCount >= 2 && powerupCount <= 0 && GameData.travelledDistance < DISTANCE_PACK_THRESHOLD;
 		};
 		OfferPopupController.AddOffer("powerups.pack.sml", popup, showPackSml, 0f);
 
@@ -145,7 +143,7 @@ public class BrakesOffers {
 		// MILES
 		float[] tiers = ShopItemDataSet.instance.flyerMileTiers;
 		// The loop stops one short of the tier count because each popup names the next tier's
-		// distance (tiers[tier+1]). The tos table has five products, so with more than six tiers
+		// distance (tiers[tier+1]). The tierProductIDs table has five products, so with more than six tiers
 		// tier 5 and beyond would index past its end.
 		for(int i=0; i<tiers.Length-1; ++i) {
 			// Copies the loop index so each closure below keeps its own tier rather than the final
@@ -154,10 +152,10 @@ public class BrakesOffers {
 			
 			popup = new DraranorMessages.Popup();
 			popup.head = tier == 0 ? "t9n:offerwall.milesclub.2" : "t9n:offerwall.milesclub.1";
-			string[] tos = new string[] { "fb.distance.1", "fb.distance.2", "fb.distance.3", "fb.distance.6", "fb.distance.7" };
-			popup.body = Translation.Format(tos[tier], tiers[tier+1]);
+			string[] tierProductIDs = new string[] { "fb.distance.1", "fb.distance.2", "fb.distance.3", "fb.distance.6", "fb.distance.7" };
+			popup.body = Translation.Format(tierProductIDs[tier], tiers[tier+1]);
 			popup.icon = new DraranorMessages.ImageInfo("res:Common/Offers/Images/miles", true);
-			popup.buttons = new DraranorMessages.Popup.ButtonInfo[]{ new DraranorMessages.Popup.ButtonInfo("t9n:popup.sure", ()=>StartTransaction(tos[tier])), new DraranorMessages.Popup.ButtonInfo("t9n:common.shop", ()=>GoToShop()) };
+			popup.buttons = new DraranorMessages.Popup.ButtonInfo[]{ new DraranorMessages.Popup.ButtonInfo("t9n:popup.sure", ()=>StartTransaction(tierProductIDs[tier])), new DraranorMessages.Popup.ButtonInfo("t9n:common.shop", ()=>GoToShop()) };
 			Func<bool> showMiles = ()=> {
 				if(MapComplete()) {
 					return false;
@@ -248,14 +246,14 @@ public class BrakesOffers {
 			GameManager.instance.playerVehicle.abilityManager.SetAdDuration(ability, rewardAmount);
 			
 			if(OnFeedback != null) {
-				string r = string.Empty;
+				string messageKey = string.Empty;
 				switch(ability) {
-					case Vehicle.Ability.Armor: r = "gameoverscreen.armorready"; break;
-					case Vehicle.Ability.Shield: r = "gameoverscreen.shieldready"; break;
-					case Vehicle.Ability.Missiles: r = "gameoverscreen.missilesready"; break;
-					case Vehicle.Ability.LMG: r = "gameoverscreen.lmgready"; break;
+					case Vehicle.Ability.Armor: messageKey = "gameoverscreen.armorready"; break;
+					case Vehicle.Ability.Shield: messageKey = "gameoverscreen.shieldready"; break;
+					case Vehicle.Ability.Missiles: messageKey = "gameoverscreen.missilesready"; break;
+					case Vehicle.Ability.LMG: messageKey = "gameoverscreen.lmgready"; break;
 				}
-				OnFeedback(Translation.Get(r), true);
+				OnFeedback(Translation.Get(messageKey), true);
 			}
 		}
 	}
@@ -279,10 +277,9 @@ public class BrakesOffers {
 			
 			GameManager.DelayInterstitialAd();
 			
-			float dis = GameData.travelledDistance;
 			// Doubling adds the current run distance again, e.g. 1200 travelled adds another 1200.
 			// A fixed 25 coins come with it, and both are saved at once.
-			GameData.AddDistanceFromAds(dis);
+			GameData.AddDistanceFromAds(GameData.travelledDistance);
 			haveDoubledDistance = true;
 			int coins = 25;
 			GameData.AddCoinsByAd(coins);
