@@ -159,7 +159,7 @@ public class WorldMap : MonoBehaviour
         ThemeInfo.SetThemePreference(ThemeInfo.currentIndex);
 
         StartScreen.quickStart = startGame;
-        GameManager.instance.GoToScene(1, load: true, fade: true);
+        GameManager.instance.GoToScene(GameManager.GAME_SCENE, load: true, fade: true);
     }
 
     void Back()
@@ -303,11 +303,10 @@ public class WorldMap : MonoBehaviour
                 var costumes         = CostumeInfoSet.instance.GetThemeLocationCostumes(seasonInjectedIdx);
                 
                 var vehicleCount     = Array.FindAll(vehicles, (vehicle) => GameData.GetVehicleAvailable(vehicle.index)).Length;
-                // Despite the name, this is the combined count of available costumes and available
-                // vehicles.
-                var vehicleLockCount = Array.FindAll(costumes, (costume) => GameData.GetCostumeAvailable(costume.index)).Length + vehicleCount;
+                // The combined count of available costumes and available vehicles.
+                var availableItemCount = Array.FindAll(costumes, (costume) => GameData.GetCostumeAvailable(costume.index)).Length + vehicleCount;
 
-                uiLocation.SetLabel(vehicleLockCount +"/"+ (vehicles.Length + costumes.Length));
+                uiLocation.SetLabel(availableItemCount +"/"+ (vehicles.Length + costumes.Length));
 
                 // Progress data
                 if (i < mapLocations.Length - 1)
