@@ -823,9 +823,9 @@ public class WorldMap : MonoBehaviour
         void ShowStore(int itemType)
         {
             shopState = itemType;
-            bool vehicles = itemType == 0;
+            bool showVehicles = itemType == 0;
 
-            int totalItems = (vehicles) ? this.vehicles.Length : this.costumes.Length;
+            int totalItems = (showVehicles) ? this.vehicles.Length : this.costumes.Length;
 
             // Initialize items
             for (int i = 0; i < Mathf.Max(totalItems, storeTiles.Count); i++)
@@ -833,16 +833,16 @@ public class WorldMap : MonoBehaviour
                 var shopTile = GetItem(i);
                 if (i < totalItems)
                 {
-                    var id  = (!vehicles) ? this.costumes[i].index : this.vehicles[i].index;
-                    bool unlocked = !locationLocked && ((!vehicles) ? GameData.GetCostumeAvailable(id) : GameData.GetVehicleAvailable(id));
-                    bool special = (!vehicles) ? (this.costumes[i].specialAbility != CrashEffect.Effect.None) : this.vehicles[i].special;
-                    bool secret = vehicles && this.vehicles[i].available_secret;
+                    var id  = (!showVehicles) ? this.costumes[i].index : this.vehicles[i].index;
+                    bool unlocked = !locationLocked && ((!showVehicles) ? GameData.GetCostumeAvailable(id) : GameData.GetVehicleAvailable(id));
+                    bool special = (!showVehicles) ? (this.costumes[i].specialAbility != CrashEffect.Effect.None) : this.vehicles[i].special;
+                    bool secret = showVehicles && this.vehicles[i].available_secret;
                     // The first item in each location is always marked as free.
                     bool free = (i == 0);
                     shopTile.Fill(unlocked: unlocked, special: special, secret: secret, free: free);
 
                     // Retrieve sprite + send manipulation event
-                    ItemType iconType = (!vehicles) ? (ItemType)(int)this.costumes[i].driver : ItemType.Vehicle; // Vehicles are actually driver 2 in here because ... reasons. But don't support the 2 int so I cast instead with our own system that is all out of whack with the Costume system.
+                    ItemType iconType = (!showVehicles) ? (ItemType)this.costumes[i].driver : ItemType.Vehicle; // Vehicles are actually driver 2 in here because ... reasons. But don't support the 2 int so I cast instead with our own system that is all out of whack with the Costume system.
                     onStoreIconFillRequest.Invoke(id, iconType, secret, delegate(Sprite sprite) { 
                         // Free items always show a lit icon; others are dimmed while the location
                         // is locked.
@@ -921,7 +921,7 @@ public class WorldMap : MonoBehaviour
 
         struct StoreTile
         {
-            GameObject obj;
+            GameObject tileObj;
             public Image icon;
 
             GameObject lockedObj;
@@ -932,7 +932,7 @@ public class WorldMap : MonoBehaviour
 
             public StoreTile(Transform root)
             {
-                obj    = root.gameObject;
+                tileObj = root.gameObject;
                 icon   = root.Get<Image>("Icon");
                 lockedObj = root.Find("Locked").gameObject;
                 unlockedObj = root.Find("Owned").gameObject;
@@ -966,7 +966,7 @@ public class WorldMap : MonoBehaviour
 
             public void SetActive(bool on)
             {
-                obj.SetActive(on);
+                tileObj.SetActive(on);
             }
         }
     }
