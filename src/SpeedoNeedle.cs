@@ -18,11 +18,11 @@ public class SpeedoNeedle : MonoBehaviour
         // Linear map from speed to angle: baseVelocity gives needleMin, peakVelocity gives
         // needleMax, e.g. base 0, peak 50, min 120, max -120 puts 25 at 0 degrees. Equal base and
         // peak divide by zero.
-        var NormalisedVel = needleMin + (GameManager.instance.playerVehicle.rBody.velocity.magnitude - baseVelocity) * (needleMax - needleMin) / (peakVelocity - baseVelocity);
+        var needleAngle = needleMin + (GameManager.instance.playerVehicle.rBody.velocity.magnitude - baseVelocity) * (needleMax - needleMin) / (peakVelocity - baseVelocity);
         // Mathf.Clamp takes min then max, so this works as a clamp only when needleMax is below
         // needleMin, as with a clockwise needle.
-        NormalisedVel = Mathf.Clamp(NormalisedVel, needleMax, needleMin);
-        imageRect.localEulerAngles = new Vector3(0, 0, NormalisedVel);
+        needleAngle = Mathf.Clamp(needleAngle, needleMax, needleMin);
+        imageRect.localEulerAngles = new Vector3(0, 0, needleAngle);
     }
 
     private void Update()
