@@ -3,7 +3,7 @@ using UnityEngine;
 public class SplashExtend : MonoBehaviour
 {
     GameObject _gLogo;
-    Color _cl;
+    Color _transparent;
     UnityEngine.UI.Image _img;
 
     // Start is called before the first frame update
@@ -12,7 +12,7 @@ public class SplashExtend : MonoBehaviour
         // Expects a fixed hierarchy: the third child holds the logo at index 0 and the loader
         // target at index 2.
         _gLogo = this.gameObject.transform.GetChild(2).GetChild(0).gameObject;
-        _cl = new Color(0,0,0,0);
+        _transparent = new Color(0,0,0,0);
         _img = _gLogo.GetComponent<UnityEngine.UI.Image>();
         for(var i = 0; i<this.gameObject.transform.GetChild(2).childCount;i++){
             Debug.LogError("Carring: "+this.gameObject.transform.GetChild(2).GetChild(i).gameObject.name+" vs "+i);
@@ -29,6 +29,6 @@ public class SplashExtend : MonoBehaviour
     void Update()
     {
         // Reapplied every frame so the logo stays fully transparent.
-        _img.color = _cl;
+        _img.color = _transparent;
     }
 }
