@@ -10,9 +10,7 @@ public class CrashScreen : MonoBehaviour {
 		Button endButton;
 		Button screenshotButton;
 		void Awake() {			
-			var crashUI = transform;
-			
-			endButton = crashUI.Find("EndButton").GetComponent<Button>();
+			endButton = transform.Find("EndButton").GetComponent<Button>();
 			endButton.onClick.AddListener(OnEndClicked);
 
 			screenshotButton = transform.Find("Screenshot").GetComponent<Button>();
