@@ -131,7 +131,7 @@ public class CostumeScreen : TabSelectionScreen {
 				}
 			}
 
-			CostumeItemInfo[] duplicateAndDLCCostumes = Array.FindAll(ownedCostumes, costume => (int)costume.set >= ThemeMapDatabase.instance.content.Length);
+			CostumeItemInfo[] duplicateAndDLCCostumes = Array.FindAll(ownedCostumes, costume => costume.set >= ThemeMapDatabase.instance.content.Length);
 
 			if (duplicateAndDLCCostumes.Length > 0) {
 				costumeBookmarks.Add(new CostumeSet {
@@ -263,7 +263,7 @@ public class CostumeScreen : TabSelectionScreen {
 
 			itemLabel.text = data.label;
 			// Costumes past the theme list belong to the owned tab.
-			if ((int)data.set < ThemeMapDatabase.instance.content.Length) {
+			if (data.set < ThemeMapDatabase.instance.content.Length) {
 				setLabel.text = setNames[setIndex];
 				setIcon.sprite = setIcons[setIndex];
 			} else {
@@ -274,8 +274,7 @@ public class CostumeScreen : TabSelectionScreen {
 			// Shown one-based, for example item 0 of 5 reads "1/5".
 			indexLabel.text = (itemIndex + 1).ToString() + "/" + costumeSets[setIndex].Length.ToString();
 
-			int i;
-			for (i = 0; i < itemTiers.Length; i++)
+			for (int i = 0; i < itemTiers.Length; i++)
 				itemTiers[i].SetActive(i == TierIndexOf(data));
 
 			UpdateActionState();
@@ -331,10 +330,10 @@ public class CostumeScreen : TabSelectionScreen {
 					cashBuyLabel.text = priceStr;
 					ShowAction(Action.CashBuy);
 					if (data.GetCanPurchaseWithCoins()) {
-						int thisCoins = data.GetCoinsCost();
+						int coinCost = data.GetCoinsCost();
 						// Red when the player cannot afford the coin price.
-						coinBuyLabel.color = thisCoins <= GameData.GetTotalCoinCount()? Color.white : Color.red;
-						coinBuyLabel.text = thisCoins.ToString();
+						coinBuyLabel.color = coinCost <= GameData.GetTotalCoinCount()? Color.white : Color.red;
+						coinBuyLabel.text = coinCost.ToString();
 						ShowAction(Action.CoinBuy);
 					}
 				}
@@ -392,20 +391,20 @@ public class CostumeScreen : TabSelectionScreen {
 		/// OnNewCostume animation does not replay on every redraw.
 		/// </summary>
 		void UpdateCostumeDoll(CostumeItemInfo data) {
-			int drv = data.index;
-			if (drv == lastCostume) return;
+			int costumeIndex = data.index;
+			if (costumeIndex == lastCostume) return;
 
-			int cid = data.driver;
+			int driverIndex = data.driver;
 			for (int i = 0; i < driverModels.Length; i++) {
-				driverModels[i].gameObject.SetActive(cid == i);
+				driverModels[i].gameObject.SetActive(driverIndex == i);
 			}
 			// data.driver selects the model and must be 0 or 1, matching the two dolls built in
 			// Awake.
-			costumeDolls[cid].SetCostume(drv);
-			if (driverModels[cid].runtimeAnimatorController.name != data.animName)
-				driverModels[cid].runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>(data.GetAnimationPath());
-			driverModels[cid].SetTrigger("OnNewCostume");
-			lastCostume = drv;
+			costumeDolls[driverIndex].SetCostume(costumeIndex);
+			if (driverModels[driverIndex].runtimeAnimatorController.name != data.animName)
+				driverModels[driverIndex].runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>(data.GetAnimationPath());
+			driverModels[driverIndex].SetTrigger("OnNewCostume");
+			lastCostume = costumeIndex;
 		}
 
 		protected override void OnPlayClicked() {
@@ -605,14 +604,14 @@ public class CostumeScreen : TabSelectionScreen {
 				int buttonIndexCall = i;
 				// Clones the template tab; buttonIndexCall copies i so each listener keeps its own
 				// index.
-				var g = Instantiate(baseTab.gameObject, Vector3.zero, baseTab.transform.rotation, baseTab.transform.parent);
-				g.transform.Find("BG").GetComponent<Image>().color = setColors[i];
-				g.transform.Find("BG/Icon").GetComponent<Image>().sprite = setIcons[i];
-				g.transform.Find("BG/Text").GetComponent<Text>().text = setNames[i];
-				g.GetComponent<Button>().onClick.AddListener(() => { ChangeSet(buttonIndexCall); });
-				g.gameObject.SetActive(true);
-				setTabAnimators.Add(g.GetComponent<Animator>());
-				scrollFocus.AddItem(g.transform);
+				var tab = Instantiate(baseTab.gameObject, Vector3.zero, baseTab.transform.rotation, baseTab.transform.parent);
+				tab.transform.Find("BG").GetComponent<Image>().color = setColors[i];
+				tab.transform.Find("BG/Icon").GetComponent<Image>().sprite = setIcons[i];
+				tab.transform.Find("BG/Text").GetComponent<Text>().text = setNames[i];
+				tab.GetComponent<Button>().onClick.AddListener(() => { ChangeSet(buttonIndexCall); });
+				tab.SetActive(true);
+				setTabAnimators.Add(tab.GetComponent<Animator>());
+				scrollFocus.AddItem(tab.transform);
 			}
 			tabsSetup = true;
 		}
