@@ -140,12 +140,12 @@ public class VehicleScreen : TabSelectionScreen
             {
                 vehicleBookmarks.Add(new VehicleSet() { name = Translation.Get("vehicles.mycars"), icon = garageIcon, vehicles = SortSet(ownedData), color = ownedTab, setID = ThemeMapDatabase.instance.content.Length });
             }
-            int vs = vehicleBookmarks.Count;
-            vehicleSets = new VehicleInfo[vs][];
-            setNames = new string[vs];
-            setIcons = new Sprite[vs];
-            setColors = new Color[vs];
-            for (int s = 0; s < vs; s++)
+            int setCount = vehicleBookmarks.Count;
+            vehicleSets = new VehicleInfo[setCount][];
+            setNames = new string[setCount];
+            setIcons = new Sprite[setCount];
+            setColors = new Color[setCount];
+            for (int s = 0; s < setCount; s++)
             {
                 setNames[s] = vehicleBookmarks[s].name;
                 setIcons[s] = vehicleBookmarks[s].icon;
@@ -203,9 +203,9 @@ public class VehicleScreen : TabSelectionScreen
     VehicleInfo[] SortSet(VehicleInfo[] set)
     {
         List<VehicleInfo> sortedSet = new List<VehicleInfo>();
-        for (int s = 0; s < 3; s++)
+        for (int tier = 0; tier < 3; tier++)
         {
-            VehicleInfo[] tierSet = Array.FindAll(set, (data) => { return TierIndexOf(data) == s; });
+            VehicleInfo[] tierSet = Array.FindAll(set, (data) => { return TierIndexOf(data) == tier; });
             Array.Sort(tierSet, (a, b) => { return a.index.CompareTo(b.index); });
             sortedSet.AddRange(tierSet);
         }
@@ -779,16 +779,16 @@ public class VehicleScreen : TabSelectionScreen
             // A copy for each loop pass so each tab's click handler keeps its own index.
             int buttonIndexCall = x;
 
-            GameObject instance = Instantiate(baseTab.gameObject, Vector3.zero, baseTab.transform.rotation, baseTab.transform.parent);
-            instance.transform.Find("BG").GetComponent<Image>().color = setColors[x];
-            instance.transform.Find("BG/Icon").GetComponent<Image>().sprite = setIcons[x];
-            instance.transform.Find("BG/Text").GetComponent<Text>().text = setNames[x];
-            instance.GetComponent<Button>().onClick.AddListener(delegate () {
+            GameObject tab = Instantiate(baseTab.gameObject, Vector3.zero, baseTab.transform.rotation, baseTab.transform.parent);
+            tab.transform.Find("BG").GetComponent<Image>().color = setColors[x];
+            tab.transform.Find("BG/Icon").GetComponent<Image>().sprite = setIcons[x];
+            tab.transform.Find("BG/Text").GetComponent<Text>().text = setNames[x];
+            tab.GetComponent<Button>().onClick.AddListener(delegate () {
                 ChangeSet(buttonIndexCall);
             });
-            instance.gameObject.SetActive(true);
-            setTabAnimators.Add(instance.GetComponent<Animator>());
-            scrollFocus.AddItem(instance.transform, true);
+            tab.SetActive(true);
+            setTabAnimators.Add(tab.GetComponent<Animator>());
+            scrollFocus.AddItem(tab.transform, true);
         }
 
         // Assumes at least one set exists; with no tabs this index throws.
