@@ -51,11 +51,11 @@ public class PackScreenItem : MonoBehaviour
 
         specialAbility = transform.Find("SpecialAbility").gameObject;
         //setup special abilities
-        Transform globalSpecialAbilityTransform = transform.Find("SpecialAbility/Icons");
+        Transform abilityIconsRoot = transform.Find("SpecialAbility/Icons");
         // Anything assigned in the Inspector is replaced by the child objects under
         // SpecialAbility/Icons.
-        specialAbilities = new GameObject[globalSpecialAbilityTransform.childCount];
-        for(int i = 0; i < specialAbilities.Length; i++) specialAbilities[i] = globalSpecialAbilityTransform.GetChild(i).gameObject;
+        specialAbilities = new GameObject[abilityIconsRoot.childCount];
+        for(int i = 0; i < specialAbilities.Length; i++) specialAbilities[i] = abilityIconsRoot.GetChild(i).gameObject;
 
         bonusCoinsObj = transform.Find("BonusCoins").gameObject;
         bonusCoinsTxt = bonusCoinsObj.GetComponentInChildren<Text>();
@@ -76,7 +76,7 @@ public class PackScreenItem : MonoBehaviour
         specialAbility.SetActive(data.specialAbility != "None");
         if(specialAbility.activeSelf)
         {
-            foreach(GameObject obj in specialAbilities) obj.SetActive(obj.name == data.specialAbility);
+            foreach(GameObject icon in specialAbilities) icon.SetActive(icon.name == data.specialAbility);
         }
 
         //bonus coins
