@@ -35,7 +35,7 @@ public class SnapListController : MonoBehaviour, IDragHandler, IBeginDragHandler
     RectTransform rect;
 
     
-    private float posZero { get { return rect.position[axis]; } }
+    private float centerPosition { get { return rect.position[axis]; } }
 
     /// <summary>
     /// One full step of travel is two radii, e.g. with radius 200 a position of 100 gives 0.25.
@@ -146,7 +146,7 @@ public class SnapListController : MonoBehaviour, IDragHandler, IBeginDragHandler
 
         // Measured from the rect's centre along the axis, so only taps more than one radius
         // from the centre trigger a step, toward the side tapped.
-        float distanceFromCenter = e.position[axis] - posZero;
+        float distanceFromCenter = e.position[axis] - centerPosition;
 
         if (onDirectionIncrement != null && Mathf.Abs(distanceFromCenter) > incrementRadius)
         {
@@ -167,10 +167,10 @@ public class SnapListController : MonoBehaviour, IDragHandler, IBeginDragHandler
 
         bool timely = Time.time - pointerDownTime < clickTimingThreshold;
         // Compared as squared distance, so the default 32 allows roughly 5.7 pixels of travel.
-        bool centeredMovement = (pointerDownPos - e.position).sqrMagnitude < clickTravelThreshold;
-        bool centerList = Mathf.Abs(e.position[axis] - posZero) < incrementRadius;
+        bool shortTravel = (pointerDownPos - e.position).sqrMagnitude < clickTravelThreshold;
+        bool nearCenter = Mathf.Abs(e.position[axis] - centerPosition) < incrementRadius;
 
-        if (timely && centeredMovement && centerList)
+        if (timely && shortTravel && nearCenter)
         {
             onFocusClick();
         }
