@@ -368,8 +368,7 @@ public class PackScreen : MonoBehaviour
         {
             packContentTabs[i].gameObject.SetActive(i < packContents.Length);
             if(!packContentTabs[i].gameObject.activeSelf) continue;
-            int index = i;
-            packContentTabs[i].Show(packContents[index], GetPackContentItemClickHandler(packContents[index]));
+            packContentTabs[i].Show(packContents[i], GetPackContentItemClickHandler(packContents[i]));
         }
 
         //hide extra tabs
@@ -392,21 +391,21 @@ public class PackScreen : MonoBehaviour
 
         // The callback can arrive after the screen is destroyed; a destroyed Unity object compares
         // equal to null, which is what the guard below relies on.
-        StoreManager.GetStoreProducts(IDs.ToArray(), produces =>
+        StoreManager.GetStoreProducts(IDs.ToArray(), products =>
         {
             if(this == null) return;
 
             for(int i = 0; i < packContents.Length; i++)
             {
                 string ID = packContents[i].ID;
-                if(produces.ContainsKey(ID)) packContents[i].price = produces[ID].priceAmountMicros;
+                if(products.ContainsKey(ID)) packContents[i].price = products[ID].priceAmountMicros;
             }
 
-            if(produces.ContainsKey(pack.productID))
+            if(products.ContainsKey(pack.productID))
             {
-                packPrice = produces[pack.productID].priceAmountMicros;
+                packPrice = products[pack.productID].priceAmountMicros;
                 // The buy button is hidden until a price is known, so its label is set through priceText.
-                priceText.text = produces[pack.productID].price;
+                priceText.text = products[pack.productID].price;
             }
 
             UpdateState();
@@ -425,17 +424,17 @@ public class PackScreen : MonoBehaviour
 
         packContentTabs = new List<PackScreenItem> { packTabTemplate };
 
-        RectTransform tempRect = packTabTemplate.transform as RectTransform;
+        RectTransform templateRect = packTabTemplate.transform as RectTransform;
 
         for(int i = 1; i < maxItems; i++)
         {
-            GameObject go = (GameObject)GameObject.Instantiate(packTabTemplate.gameObject);
+            GameObject go = GameObject.Instantiate(packTabTemplate.gameObject);
             packContentTabs.Add(go.GetComponent<PackScreenItem>());
 
             RectTransform goRect = go.transform as RectTransform;
 
-            goRect.SetParent(tempRect.parent, false);
-            goRect.anchoredPosition = tempRect.anchoredPosition;
+            goRect.SetParent(templateRect.parent, false);
+            goRect.anchoredPosition = templateRect.anchoredPosition;
             goRect.SetAsLastSibling();
         }
     }
@@ -461,12 +460,12 @@ public class PackScreen : MonoBehaviour
         {
             for(int j = 0; j < categoryOrderedIDs[i].Length; j++) 
             { 
-                for(int id = 0; id < IDsList.Count; id++) 
+                for(int k = 0; k < IDsList.Count; k++) 
                 { 
-                    if(IDsList[id] == categoryOrderedIDs[i][j]) 
+                    if(IDsList[k] == categoryOrderedIDs[i][j]) 
                     {
-                        items.Add(new PackItem((PackItem.Type)i, IDsList[id])); 
-                        IDsList.RemoveAt(id); 
+                        items.Add(new PackItem((PackItem.Type)i, IDsList[k])); 
+                        IDsList.RemoveAt(k); 
                         break; 
                     }
                 }
