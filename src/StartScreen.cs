@@ -68,20 +68,20 @@ public class StartScreen : MonoBehaviour
         // The controller's splash button enters the menu.
         enterMainButton.onClick.AddListener(EnterMain);
 
-        var buttonRow = mainUI.transform;
+        var mainTransform = mainUI.transform;
 
-        notificationArea = buttonRow.Find("NotificationArea").GetComponent<NotificationArea>();
+        notificationArea = mainTransform.Find("NotificationArea").GetComponent<NotificationArea>();
 
 		// Ensure that we refresh the receipt for don't Play and this can know about IAP purchases made on other store.
 		StoreManager.EnableAppReceiptRefresh();
 
-		settingsButton = buttonRow.Find("SettingsButton").GetComponent<Button>();
+		settingsButton = mainTransform.Find("SettingsButton").GetComponent<Button>();
         settingsButton.onClick.AddListener(() => {
             AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 			HUDManager.instance.GoToScreen(HUDManager.Screen.Settings);
             });
 
-		iapShopButton = buttonRow.Find("IAPShopButton").GetComponent<Button>();
+		iapShopButton = mainTransform.Find("IAPShopButton").GetComponent<Button>();
 		iapShopButton.onClick.AddListener(() => {
             AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
                HUDManager.instance.GoToScreen(HUDManager.Screen.IAPShop);
@@ -104,10 +104,10 @@ public class StartScreen : MonoBehaviour
 			HUDManager.instance.GoToScreen(HUDManager.Screen.PowerupSelectScreen);
 		});
 
-		var autoRecordButton = buttonRow.Find("AutoRecordButton");
+		var autoRecordButton = mainTransform.Find("AutoRecordButton");
 		autoRecordButton.gameObject.SetActive(false);
 
-		var customizationParent = buttonRow.Find("ButtonRow/Customization");
+		var customizationParent = mainTransform.Find("ButtonRow/Customization");
 
         var shopButton = customizationParent.Find("ShopButton").GetComponent<Button>();
         shopButton.onClick.AddListener(() =>
@@ -140,11 +140,11 @@ public class StartScreen : MonoBehaviour
         garageButton.onClick.AddListener(() =>
         {
 			CustomizationManager.openTo = CustomizationManager.State.Vehicles;
-            GameManager.instance.GoToScene(3, true);
+            GameManager.instance.GoToScene(GameManager.GARAGE_SCENE, true);
 			Analytics.StartMenuButton("Garage");
 		});
 
-		var playButtonParent = buttonRow.Find("ButtonRow/Start");
+		var playButtonParent = mainTransform.Find("ButtonRow/Start");
 
 		startButton = playButtonParent.Find("Play").GetComponent<Button>();
 		startButton.onClick.AddListener(() =>
@@ -175,17 +175,17 @@ public class StartScreen : MonoBehaviour
 			});
 		});
 
-		var present = splashUI.transform.Find("Present/Text").GetComponent<Text>();
+		var presentText = splashUI.transform.Find("Present/Text").GetComponent<Text>();
         System.TimeSpan timeToNext = GameData.TimeToNextPresent();
         // Ready once no time is left, hours included.
         if (timeToNext.TotalMinutes <= 0)
-            present.text = Translation.Get("common.ready");
+            presentText.text = Translation.Get("common.ready");
         else
-            present.text = Translation.Format("gameoverscreen.tillnextpresent", timeToNext.Hours, timeToNext.Minutes);
+            presentText.text = Translation.Format("gameoverscreen.tillnextpresent", timeToNext.Hours, timeToNext.Minutes);
 
         notificationPopup = new DynamicDialog(HUDManager.instance.transform.root.Find("DynamicDialog"));
 
-        compassButton = buttonRow.Find("CompassButton").GetComponent<Button>();
+        compassButton = mainTransform.Find("CompassButton").GetComponent<Button>();
         compassButton.gameObject.SetActive(MissionsSystem.Allowed());
         compassButton.onClick.AddListener(() => {
             AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
@@ -486,9 +486,9 @@ public class StartScreen : MonoBehaviour
             }
             // Sends the app to the Android home screen rather than quitting it. This goes through
             // the Unity player's current activity with a MAIN intent in the HOME category.
-            using (AndroidJavaClass cls = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
-                AndroidJavaObject currentActivity = cls.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
                 using (AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", "android.intent.action.MAIN"))
                 {
                     intent.Call<AndroidJavaObject>("addCategory", "android.intent.category.HOME");
