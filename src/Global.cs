@@ -246,13 +246,13 @@ public class Global : MonoBehaviour
 	{
 		if(bUsingAndroidTV == -1)
 		{
-			AndroidJavaClass config = new AndroidJavaClass("android.content.Context");
-			AndroidJavaObject UI_MODE_SERVICE = config.GetStatic<AndroidJavaObject>("UI_MODE_SERVICE");
-			AndroidJavaObject UiModeManager = android.app.Activity.current.jo.Call<AndroidJavaObject>("getSystemService", UI_MODE_SERVICE);
-			int mode = UiModeManager.Call<int>("getCurrentModeType");
+			AndroidJavaClass contextClass = new AndroidJavaClass("android.content.Context");
+			AndroidJavaObject UI_MODE_SERVICE = contextClass.GetStatic<AndroidJavaObject>("UI_MODE_SERVICE");
+			AndroidJavaObject uiModeManager = android.app.Activity.current.jo.Call<AndroidJavaObject>("getSystemService", UI_MODE_SERVICE);
+			int mode = uiModeManager.Call<int>("getCurrentModeType");
 			
-			AndroidJavaClass Config = new AndroidJavaClass("android.content.res.Configuration");
-			int UI_MODE_TYPE_TELEVISION = Config.GetStatic<int>("UI_MODE_TYPE_TELEVISION");
+			AndroidJavaClass configurationClass = new AndroidJavaClass("android.content.res.Configuration");
+			int UI_MODE_TYPE_TELEVISION = configurationClass.GetStatic<int>("UI_MODE_TYPE_TELEVISION");
 			
 			bUsingAndroidTV = ((UI_MODE_TYPE_TELEVISION == mode) ? 1 : 0);
 		}
