@@ -7,17 +7,17 @@ public class DraranorHaptic
 {
     public static void Short() {
         android.app.Activity activity = android.app.Activity.current;
-        AndroidJavaObject vib = activity.jo.Call<AndroidJavaObject>("getCurrentFocus");
+        AndroidJavaObject view = activity.jo.Call<AndroidJavaObject>("getCurrentFocus");
         // The constant chooses the feedback kind; the return value is ignored, so a view that
         // declines feedback fails silently.
-        if (vib != null)
-            vib.Call<bool>("performHapticFeedback", 1); //VIRTUAL_KEY
+        if (view != null)
+            view.Call<bool>("performHapticFeedback", 1); //VIRTUAL_KEY
     }
     
     public static void Long() {
         android.app.Activity activity = android.app.Activity.current;
-        AndroidJavaObject vib = activity.jo.Call<AndroidJavaObject>("getCurrentFocus");
-        if (vib != null)
-            vib.Call<bool>("performHapticFeedback", 0); //LONG_PRESS
+        AndroidJavaObject view = activity.jo.Call<AndroidJavaObject>("getCurrentFocus");
+        if (view != null)
+            view.Call<bool>("performHapticFeedback", 0); //LONG_PRESS
     }
 }
