@@ -236,10 +236,10 @@ public class Gamepad : MonoBehaviour
         return EventSystem.current.currentSelectedGameObject;
     }
 
-    public static void SetCurrentlySelected(UnityEngine.UI.Button go)
+    public static void SetCurrentlySelected(UnityEngine.UI.Button button)
     {
         if (UsingGamepad())
-            go.Select();
+            button.Select();
     }
 
     public static bool UsingGamepad()
@@ -270,12 +270,12 @@ public class Gamepad : MonoBehaviour
         inputModule.axis1Logic = null;
         inputModule.axis2Logic = null;
         inputModule.DEADZONE = 0.25f;
-        GameObject gameObject = GetCurrentlySelected();
-        if (gameObject != null)
+        GameObject selected = GetCurrentlySelected();
+        if (selected != null)
         {
             // The selected object is sent a deselect event so no button stays visibly highlighted
             // while touch is in use.
-            ExecuteEvents.Execute<IDeselectHandler>(gameObject, null, ExecuteEvents.deselectHandler);
+            ExecuteEvents.Execute<IDeselectHandler>(selected, null, ExecuteEvents.deselectHandler);
             inputModule.DisableMouse();
         }
     }
@@ -338,8 +338,6 @@ public class Gamepad : MonoBehaviour
         }
 
         string[] joysticks = Input.GetJoystickNames();
-
-        int num_joysticks = joysticks.Length;
 
         mInputDevices.Clear();
         if (Global.UsingAndroidTV())
@@ -475,14 +473,14 @@ public class Gamepad : MonoBehaviour
                     {
                         if (currentAxisMapping != null)
                         {
-                            var v = currentAxisMapping[(int)Axis.L_JOYSTICK_X];
-                            var v2 = currentAxisMapping[(int)Axis.L_JOYSTICK_Y];
-                            var v3 = currentAxisMapping[(int)Axis.R_JOYSTICK_X];
-                            var v4 = currentAxisMapping[(int)Axis.R_JOYSTICK_Y];
-                            inputModule.horizontalAxis = v != AXIS_NOT_BOUND ? v : null;
-                            inputModule.verticalAxis = v2 != AXIS_NOT_BOUND ? v2 : null;
-                            inputModule.horizontalAxis2 = v3 != AXIS_NOT_BOUND ? v3 : null;
-                            inputModule.verticalAxis2 = v4 != AXIS_NOT_BOUND ? v4 : null;
+                            var leftX = currentAxisMapping[(int)Axis.L_JOYSTICK_X];
+                            var leftY = currentAxisMapping[(int)Axis.L_JOYSTICK_Y];
+                            var rightX = currentAxisMapping[(int)Axis.R_JOYSTICK_X];
+                            var rightY = currentAxisMapping[(int)Axis.R_JOYSTICK_Y];
+                            inputModule.horizontalAxis = leftX != AXIS_NOT_BOUND ? leftX : null;
+                            inputModule.verticalAxis = leftY != AXIS_NOT_BOUND ? leftY : null;
+                            inputModule.horizontalAxis2 = rightX != AXIS_NOT_BOUND ? rightX : null;
+                            inputModule.verticalAxis2 = rightY != AXIS_NOT_BOUND ? rightY : null;
                         }
                         if (currentAxisInversionMapping != null)
                         {
@@ -582,9 +580,9 @@ public class Gamepad : MonoBehaviour
         }
     }
 
-    bool IsKonamiCodeButtonDown(DraranorSecretCodeInput i)
+    bool IsKonamiCodeButtonDown(DraranorSecretCodeInput input)
     {
-        switch (i)
+        switch (input)
         {
             case DraranorSecretCodeInput.UP:
                 if (GetAxis(Axis.L_JOYSTICK_Y) > 0.5f) return true;
