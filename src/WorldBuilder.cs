@@ -29,7 +29,7 @@ public class WorldBuilder : MonoBehaviour
 	public static int	rngSeed = -1;
 	private static GenerationRules rules;
 	private static GenerationRules prop_rules;
-	private static int rulesState;
+	private static int propRulesState;
 	private SequenceProducer    sequence;
 	private System.Random rng;
 	public static string rulesHash;
@@ -240,9 +240,9 @@ public class WorldBuilder : MonoBehaviour
                 Resources.LoadAll<GameObject>(Global.ResourceRoot + "/Props")};
 		}
 
-		var obj = new GameObject();
-		obj.name = "Prop_Pool";
-		propsPool = obj.AddComponent<ObjectPool>();
+		var propPoolObject = new GameObject();
+		propPoolObject.name = "Prop_Pool";
+		propsPool = propPoolObject.AddComponent<ObjectPool>();
 		propsPool.Init(prefabLists, true);
 
 		// we create a pool for sections here, to avoid continual 
@@ -274,12 +274,12 @@ public class WorldBuilder : MonoBehaviour
 			{
 				sectionPrefabs = Resources.LoadAll<GameObject>(Global.ResourceRoot + "/Sections");
 			}
-			var obj2 = new GameObject();
+			var sectionPoolObject = new GameObject();
 			// The section pool is static and survives scene loads, unlike the prop pool, which is
 			// created again on each Awake.
-			GameObject.DontDestroyOnLoad(obj2);
-			obj2.name = "Section_Pool";
-			sectionsPool = obj2.AddComponent<ObjectPool>();
+			GameObject.DontDestroyOnLoad(sectionPoolObject);
+			sectionPoolObject.name = "Section_Pool";
+			sectionsPool = sectionPoolObject.AddComponent<ObjectPool>();
 			sectionsPool.Init(sectionPrefabs, true);
 			sectionsPoolTheme = ThemeInfo.currentIndex;
 		}
@@ -467,7 +467,7 @@ public class WorldBuilder : MonoBehaviour
 	private static void LoadPropRules()
     {
 		prop_rules = GenerationRules.FromResource(Global.ResourceRoot + "/prop_rules", propRulesHash);
-		rulesState = prop_rules.GetLogicState(ThemeInfo.current.stateFlags);
+		propRulesState = prop_rules.GetLogicState(ThemeInfo.current.stateFlags);
 	}
 
 	public static GenerationRules GetRules()
@@ -482,7 +482,7 @@ public class WorldBuilder : MonoBehaviour
 
 	public static int GetPropRulesStateForTheme()
 	{
-		return rulesState;
+		return propRulesState;
 	}
 
 	public WorldSection GetSectionAtWorldZ(float z)
@@ -541,7 +541,7 @@ public class WorldBuilderRecordingInfo
 	{
 		bin.Write((ushort)SAVE_FILE_VERSION);
 		
-		bin.Write((Int32)seed);
+		bin.Write(seed);
 		bin.Write(rulesHash);
 		bin.Write(propRulesHash);
 	}
