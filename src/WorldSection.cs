@@ -162,8 +162,8 @@ public class WorldSection : MonoBehaviour {
         if (mr == null)
           continue;
         
-        int pass, triangles;
-        bakeConfig.GetBakeSource(mr.sharedMaterial, out pass, out triangles);
+        int pass, subMeshIndex;
+        bakeConfig.GetBakeSource(mr.sharedMaterial, out pass, out subMeshIndex);
         if (pass < 0)
           continue;
 
@@ -181,7 +181,7 @@ public class WorldSection : MonoBehaviour {
         // Expresses each source mesh in this section's local space, so the combined mesh can sit
         // at the section origin.
         ci.transform = worldToLocal * mf.transform.localToWorldMatrix;
-        ci.subMeshIndex = triangles;
+        ci.subMeshIndex = subMeshIndex;
 
         // Sort key is the transformed bounds centre z plus the absolute transformed z extent, i.e.
         // the far z edge in section space.
@@ -190,12 +190,12 @@ public class WorldSection : MonoBehaviour {
           var m = ci.transform;
           var b = ci.mesh.bounds;
 
-          var scale = m.MultiplyVector(b.extents);
-          var ex = Mathf.Abs(scale.z);
+          var extents = m.MultiplyVector(b.extents);
+          var zExtent = Mathf.Abs(extents.z);
 
           var p = ci.transform.MultiplyPoint3x4(ci.mesh.bounds.center);
 
-          order = p.z + ex;
+          order = p.z + zExtent;
         }
 
 
@@ -251,7 +251,7 @@ public class WorldSection : MonoBehaviour {
           numMeshes = Mathf.Min(numMeshes, bakedMeshes[bgIdx].Length);
         // Instances per split mesh, rounded up so every instance lands in a mesh. Example: 10
         // instances over 3 meshes gives 4, 4 and 2.
-        int combLoopCt = (combines[bgIdx].Count + numMeshes - 1) / numMeshes;
+        int combinesPerMesh = (combines[bgIdx].Count + numMeshes - 1) / numMeshes;
 
         if (bakedMeshes[bgIdx] == null) {
           bakedMeshes[bgIdx] = new Mesh[numMeshes];
@@ -261,10 +261,10 @@ public class WorldSection : MonoBehaviour {
 
         for(int i=0; i<numMeshes; ++i) {
           // Splits past the last instance are empty.
-          int offset = Mathf.Min(i * combLoopCt, combines[bgIdx].Count);
+          int offset = Mathf.Min(i * combinesPerMesh, combines[bgIdx].Count);
 
           // combine
-          var setCombines = new CombineInstance[Mathf.Min((i+1)*combLoopCt,combines[bgIdx].Count)-offset];
+          var setCombines = new CombineInstance[Mathf.Min((i+1)*combinesPerMesh,combines[bgIdx].Count)-offset];
 
           Array.Copy(combArray,offset,setCombines,0,setCombines.Length);
           filteredRenders[i] = VertexFilter.BakeMesh(
@@ -298,7 +298,7 @@ public class WorldSection : MonoBehaviour {
 
     // Bake_ objects are numbered across all groups in order; ThemeTearDown and TryRegenerate rely
     // on the numbering having no gaps.
-    int bakeGameObj = 0;
+    int bakeIdx = 0;
     for (int i=0; i<bakeConfig.bakeGroups.Length; ++i) {
       var bakeGroup = bakeConfig.bakeGroups[i];
       var mat = bakeGroup.target.material;
@@ -307,7 +307,7 @@ public class WorldSection : MonoBehaviour {
         continue;
 
       for(int s=0; s<bakedMeshes[i].Length; ++s) {
-        SetupBakedMeshRenderer(bakedMeshes[i][s],mat,"Bake_"+(bakeGameObj++));
+        SetupBakedMeshRenderer(bakedMeshes[i][s],mat,"Bake_"+(bakeIdx++));
       }
     }
   }
@@ -381,8 +381,8 @@ public class WorldSection : MonoBehaviour {
         if (mr == null)
           continue;
         
-        int pass, triangles;
-        bakeConfig.GetBakeSource(mr.sharedMaterial, out pass, out triangles);
+        int pass, subMeshIndex;
+        bakeConfig.GetBakeSource(mr.sharedMaterial, out pass, out subMeshIndex);
         if (pass < 0)
           continue;
 
