@@ -64,7 +64,7 @@ namespace android.os
 
     public bool transact(int code, Parcel data, Parcel reply, int flags)
     {
-	return 	(bool)jo.Call<bool> ("transact", 
+	return 	jo.Call<bool> ("transact", 
 	         code,
 	         data.jo,
 	         reply.jo,
@@ -84,21 +84,21 @@ public class Binder : AndroidJavaProxy
 	/// <summary>
 	/// Codes in the user range go to onTransact; system codes pass straight to the backing Binder.
 	/// </summary>
-	private bool transact(int code, AndroidJavaObject _data, AndroidJavaObject _reply,int flags)
+	private bool transact(int code, AndroidJavaObject data, AndroidJavaObject reply,int flags)
 	{
 		if (code >= IBinder.FIRST_CALL_TRANSACTION && code <= IBinder.LAST_CALL_TRANSACTION)
 		{
-			return onTransact(code, new Parcel(_data), new Parcel(_reply), flags);
+			return onTransact(code, new Parcel(data), new Parcel(reply), flags);
 		}
 		else
 		{
-			return this.token.Call<bool>("transact", code, _data, _reply, flags);
+			return this.token.Call<bool>("transact", code, data, reply, flags);
 		}
 	}
 	
 	protected virtual bool onTransact(int code, Parcel data, Parcel reply, int flags)
 	{
-		return 	(bool)this.token.Call<bool> ("transact", 
+		return 	this.token.Call<bool> ("transact", 
 		                               code,
 		                               data.jo,
 		                               reply.jo,
@@ -237,11 +237,11 @@ public class Binder : AndroidJavaProxy
 		public string[] getStringArrayList (string key)
 		{
 			// Throws if the key is absent, since a null list has no size.
-			AndroidJavaObject jo = this.jo.Call<AndroidJavaObject> ("getStringArrayList", key);
-			int length = jo.Call<int> ("size");
+			AndroidJavaObject list = jo.Call<AndroidJavaObject> ("getStringArrayList", key);
+			int length = list.Call<int> ("size");
 			string[] ret = new string[length];
 			for (int i = 0; i < length; i++) {
-				ret [i] = jo.Call<string> ("get", i);
+				ret [i] = list.Call<string> ("get", i);
 			}
 			return ret;
 		}
@@ -368,11 +368,10 @@ namespace android.content
 		
 		AndroidJavaObject packageManager = activity.Call<AndroidJavaObject>("getPackageManager");
 		
-		// Despite its name this holds the list of matching services; empty means nothing can serve
-		// the intent.
-		AndroidJavaObject componentName = packageManager.Call<AndroidJavaObject> ("queryIntentServices", serviceIntent, 0);
+		// An empty list means nothing can serve the intent.
+		AndroidJavaObject matchingServices = packageManager.Call<AndroidJavaObject> ("queryIntentServices", serviceIntent, 0);
 		
-		if (componentName.Call<bool> ("isEmpty"))
+		if (matchingServices.Call<bool> ("isEmpty"))
 		{
 			serviceIntent.Dispose();
 			return false;
