@@ -94,11 +94,11 @@ public class BrakesGlobal : Global
 		BannerSystem.AddTemplateHandler("simple", delegate(DraranorMessages.Banner b, BannerSystem bs) {
 			BannerSystem.BannerType bType = BannerSystem.BannerType.Promo;
 
-			object onTypeData;
-			if (b.data.TryGetValue("type", out onTypeData))
+			object value;
+			if (b.data.TryGetValue("type", out value))
 			{
 				// A "type" value that is not earn, spend or promo leaves the banner as Promo.
-				switch((onTypeData as string).ToLower())
+				switch((value as string).ToLower())
 				{
 				case "earn": 
 					bType = BannerSystem.BannerType.Earn;
@@ -159,17 +159,17 @@ public class BrakesGlobal : Global
 				string onAppear = null;
 				// Badge messages are translated only when the key holds a value; a missing or null
 				// value leaves them null.
-				if (b.data.TryGetValue("onAppearMessage", out onTypeData))
+				if (b.data.TryGetValue("onAppearMessage", out value))
 				{
-					if (onTypeData != null)
-						onAppear = Translation.Str(onTypeData as string);
+					if (value != null)
+						onAppear = Translation.Str(value as string);
 				}
 
 				string onConsume = null;
-				if (b.data.TryGetValue("onConsumeMessage", out onTypeData))
+				if (b.data.TryGetValue("onConsumeMessage", out value))
 				{
-					if (onTypeData != null)
-						onConsume = Translation.Str(onTypeData as string);
+					if (value != null)
+						onConsume = Translation.Str(value as string);
 				}
 
 				// fill in badge messages
@@ -182,10 +182,10 @@ public class BrakesGlobal : Global
 		BannerSystem.AddTemplateHandler("xpromo", delegate(DraranorMessages.Banner b, BannerSystem bs) {
 			BannerSystem.BannerType bType = BannerSystem.BannerType.Promo;
 
-			object onTypeData;
-			if (b.data.TryGetValue("type", out onTypeData))
+			object value;
+			if (b.data.TryGetValue("type", out value))
 			{
-				switch((onTypeData as string).ToLower())
+				switch((value as string).ToLower())
 				{
 				case "earn": 
 					bType = BannerSystem.BannerType.Earn;
@@ -239,17 +239,17 @@ public class BrakesGlobal : Global
 
 				// on appear/consume
 				string onAppear = null;
-				if (b.data.TryGetValue("onAppearMessage", out onTypeData))
+				if (b.data.TryGetValue("onAppearMessage", out value))
 				{
-					if (onTypeData != null)
-						onAppear = Translation.Str(onTypeData as string);
+					if (value != null)
+						onAppear = Translation.Str(value as string);
 				}
 
 				string onConsume = null;
-				if (b.data.TryGetValue("onConsumeMessage", out onTypeData))
+				if (b.data.TryGetValue("onConsumeMessage", out value))
 				{
-					if (onTypeData != null)
-						onConsume = Translation.Str(onTypeData as string);
+					if (value != null)
+						onConsume = Translation.Str(value as string);
 				}
 
 				// fill in badge messages
@@ -264,14 +264,14 @@ public class BrakesGlobal : Global
 			string type = string.Empty;
 			string id = string.Empty;
 
-			object onTypeData;
-			if (sender.data.TryGetValue("type", out onTypeData))
+			object value;
+			if (sender.data.TryGetValue("type", out value))
 			{
-				type = (onTypeData as string).ToLower();
+				type = (value as string).ToLower();
 			}
-			if (sender.data.TryGetValue("id", out onTypeData))
+			if (sender.data.TryGetValue("id", out value))
 			{
-				id = onTypeData as string;
+				id = value as string;
 			}
 
 			// Both type and id must be present; anything else, or an unknown type or id, is
@@ -281,18 +281,18 @@ public class BrakesGlobal : Global
 			
 			if (type == "vehicle") // id={itemID}
 			{
-				int iid = VehicleInfoSet.instance.GetIndex(id);
+				int index = VehicleInfoSet.instance.GetIndex(id);
 				// GetIndex returns a negative value for an unknown id, and then no screen opens.
-				if (iid >= 0)
+				if (index >= 0)
 				{
-					VehicleScreen.showThisVehicle = iid;
+					VehicleScreen.showThisVehicle = index;
 					GameManager.instance.LoadVehicleSelectionScene(false);
 				}
 			} else if (type == "costume") { // id={itemID}
-				int iid = CostumeInfoSet.instance.GetIndex(id);
-				if (iid >= 0)
+				int index = CostumeInfoSet.instance.GetIndex(id);
+				if (index >= 0)
 				{
-					CostumeScreen.showThisCostume = iid;
+					CostumeScreen.showThisCostume = index;
 					GameManager.instance.LoadCostumeSelectionScene(false);
 				}
 			} else if (type == "pack") {		// id={packID}
