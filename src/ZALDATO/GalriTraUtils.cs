@@ -21,7 +21,7 @@ namespace ZALDATO
         public string toastString;
         public bool isInterstitialLoaded;
         private string rewardedName;
-        private int rewardedInt;
+        private int rewardedAmount;
         public int _videoType;
         public Action<string, int> acRewarded;
         public Action acSkipped;
@@ -60,11 +60,11 @@ namespace ZALDATO
             // calls below.
             adsController = new AndroidJavaObject("com.example.trand.myapplication.MyAdsController", new object[0]);
 
-            CallAdsJavaRunable();
+            CallInitVideoReward();
             CallInitInterstitial();
         }
 
-        private void CallAdsJavaRunable()
+        private void CallInitVideoReward()
         {
             adsController.Call("initVideoReward","YOUR_REWARDED_AD_UNIT_ID", currentActivity);
         }
@@ -94,19 +94,19 @@ namespace ZALDATO
             adsController.Call("showInterstitial", currentActivity);
         }
 
-        public void CallShowVideoReward(int type_)
+        public void CallShowVideoReward(int videoType)
         {
-         _videoType = type_;
-         adsController.Call("showVideoReward", currentActivity, type_);
+         _videoType = videoType;
+         adsController.Call("showVideoReward", currentActivity, videoType);
         }
 
         /// <summary>
         /// The name and number are kept until OnVideoRewarded passes them to acRewarded.
         /// </summary>
-        public void CallShowVideoRewarded(string name , int _int)
+        public void CallShowVideoRewarded(string name , int amount)
         {
          rewardedName = name;
-         rewardedInt = _int;
+         rewardedAmount = amount;
          CallShowVideoReward(19);
         }
 
@@ -156,7 +156,7 @@ namespace ZALDATO
             isWatchFull = true;
             if (acRewarded != null)
             {
-                acRewarded(rewardedName, rewardedInt);
+                acRewarded(rewardedName, rewardedAmount);
             }
             if (acVideoRewarded != null)
             {
