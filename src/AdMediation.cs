@@ -53,9 +53,9 @@ public class AdMediation : MonoBehaviour
 	
 	public static int GetRewardAmount(string placementName, int expectedReward = 0)
 	{
-		IronSourcePlacement ip = IronSource.Agent.getPlacementInfo (placementName);
-		if (ip != null)
-			return ip.getRewardAmount ();
+		IronSourcePlacement placement = IronSource.Agent.getPlacementInfo (placementName);
+		if (placement != null)
+			return placement.getRewardAmount ();
 		return 0;
 	}
 	
@@ -152,10 +152,10 @@ public class AdMediation : MonoBehaviour
 	}
 	
 	// supersonic rewarded video ad callbacks
-	private static void OnRewardedVideoAdRewarded(IronSourcePlacement isp) 
+	private static void OnRewardedVideoAdRewarded(IronSourcePlacement placement) 
 	{
-		RewardVideoResult (isp.getRewardName (), isp.getRewardAmount ());
-		Analytics.AdvertisingEvent ("rewardVideo", "supersonicReward" + isp.getRewardName () + isp.getRewardAmount ());
+		RewardVideoResult (placement.getRewardName (), placement.getRewardAmount ());
+		Analytics.AdvertisingEvent ("rewardVideo", "supersonicReward" + placement.getRewardName () + placement.getRewardAmount ());
 		Analytics.RewardAdSuccess ();
 	}
 	
