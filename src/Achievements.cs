@@ -53,15 +53,15 @@ public static class Achievements
 	{
 		if (!IdIsValid(id))
 			return;
-		GameCenter_GPGSConfig.Achievement _achievement = GameCenter_GPGSConfig.instance.achievements [id];
-		SetProgress(_achievement.id, progress);
+		GameCenter_GPGSConfig.Achievement achievement = GameCenter_GPGSConfig.instance.achievements [id];
+		SetProgress(achievement.id, progress);
 	}
 	
 	static public void SetProgress(string id, int progress, int target)
 	{
 		// Worked number: progress 3 of target 4 gives 0.75; values past the target clamp to 1, and
 		// a zero target divides to infinity or NaN before clamping.
-		SetProgress(id, Mathf.Clamp01((float)progress / (float)target));
+		SetProgress(id, Mathf.Clamp01((float)progress / target));
 	}
 
 	static public float GetProgress(string id)
@@ -94,12 +94,12 @@ public static class Achievements
 		}
 	}
 
-	static public GameCenter_GPGSConfig.Achievement GetAchievementFromGPGSID(string idStr)
+	static public GameCenter_GPGSConfig.Achievement GetAchievementFromGPGSID(string gpgsID)
 	{
 		var values = GameCenter_GPGSConfig.instance.achievements.Values;
 		foreach (GameCenter_GPGSConfig.Achievement achievement in values)
 		{
-			if (achievement.gpgsID == idStr)
+			if (achievement.gpgsID == gpgsID)
 			{
 				return achievement;
 			}
@@ -107,12 +107,12 @@ public static class Achievements
 		return null;
 	}
 
-	static public GameCenter_GPGSConfig.Achievement GetAchievementFromGCID(string idStr)
+	static public GameCenter_GPGSConfig.Achievement GetAchievementFromGCID(string gamecenterID)
 	{
 		var values = GameCenter_GPGSConfig.instance.achievements.Values;
 		foreach (GameCenter_GPGSConfig.Achievement achievement in values)
 		{
-			if (achievement.gamecenterID == idStr)
+			if (achievement.gamecenterID == gamecenterID)
 			{
 				return achievement;
 			}
