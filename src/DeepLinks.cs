@@ -41,7 +41,7 @@ public static class DeepLinks
 	/// <summary>
 	/// Runs the queued links: one of another protocol or of a type with no handler is dropped.
 	/// </summary>
-	public static void DoDeepPendingDeeplinks()
+	public static void DoPendingDeeplinks()
 	{
 		if (pending.Count == 0)
 			return;

@@ -574,8 +574,8 @@ public class Gamepad : MonoBehaviour
             if (DraranorSecretCodeInputArrayNum == DraranorSecretCodeInputArray.Length)
             {
                 DraranorSecretCodeInputArrayNum = 0;
-                if (OnDraranorSecretCodeCode != null)
-                    OnDraranorSecretCodeCode();
+                if (OnDraranorSecretCode != null)
+                    OnDraranorSecretCode();
             }
         }
     }
@@ -605,7 +605,7 @@ public class Gamepad : MonoBehaviour
         return false;
     }
 
-    public static event System.Action OnDraranorSecretCodeCode;
+    public static event System.Action OnDraranorSecretCode;
 
     public static void LinkButtonsHorizontally(UnityEngine.UI.Button[] buttons)
     {

@@ -500,7 +500,7 @@ public class StartScreen : MonoBehaviour
         // Deep links are handled only after their handlers exist, and this runs every frame, so a
         // link that arrives while the menu is open is still picked up.
         RegisterDeeplinkHandlers();
-		DeepLinks.DoDeepPendingDeeplinks();
+		DeepLinks.DoPendingDeeplinks();
 	}
 
     static bool bDeeplinksRegistered = false;

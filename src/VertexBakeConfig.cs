@@ -112,10 +112,10 @@ public class VertexBakeConfig : ScriptableObject
 	}
 
 	/// <summary>The bake group (pass) and sub-mesh for meshes drawn with this material; pass -1 for none.</summary>
-	public void GetBakeSource(Material material, out int pass, out int triangles)
+	public void GetBakeSource(Material material, out int pass, out int subMeshIndex)
 	{
 		pass = -1;
-		triangles = 0;
+		subMeshIndex = 0;
 
 		for (int i = 0; i < bakeGroups.Length; ++i)
 		{
@@ -124,7 +124,7 @@ public class VertexBakeConfig : ScriptableObject
 				if (source.material == material)
 				{
 					pass = i;
-					triangles = source.subMesh;
+					subMeshIndex = source.subMesh;
 					return;
 				}
 			}

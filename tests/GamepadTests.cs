@@ -210,7 +210,7 @@ public class GamepadTests : GameTest
 		if (!onStartScreen)
 			Engine.Hide("HUD/TransitionsMenu");
 		int n = 0;
-		Gamepad.OnDraranorSecretCodeCode += () => n++;
+		Gamepad.OnDraranorSecretCode += () => n++;
 		for (int i = 0; i < code.Length; i++)
 		{
 			if (i == wrongAfter && i > 0)
