@@ -67,7 +67,7 @@ public class ChallengeScreen : MonoBehaviour
 			return;
 		BrakesReplayManager.ChallengeThisReplayNext(replay);
 		StartScreen.quickStart = true;
-		GameManager.instance.GoToScene(1, true, true);
+		GameManager.instance.GoToScene(GameManager.GAME_SCENE, true, true);
 	}
 
 	/// <summary>

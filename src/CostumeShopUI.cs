@@ -60,6 +60,6 @@ public class CostumeShopUI : MonoBehaviour
 		AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 		CostumeScreen.showThisCostume = items[current].index;
 		CustomizationManager.openTo = CustomizationManager.State.Costumes;
-		GameManager.instance.GoToScene(3, true);
+		GameManager.instance.GoToScene(GameManager.GARAGE_SCENE, true);
 	}
 }

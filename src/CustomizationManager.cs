@@ -87,8 +87,8 @@ public class CustomizationManager : MonoBehaviour
 	{
 		exiting = true;
 		if (fade)
-			Fader.instance.FadeOut(0.25f, true, () => SceneManager.LoadScene(1));
+			Fader.instance.FadeOut(0.25f, true, () => SceneManager.LoadScene(GameManager.GAME_SCENE));
 		else
-			SceneManager.LoadScene(1);
+			SceneManager.LoadScene(GameManager.GAME_SCENE);
 	}
 }

@@ -60,6 +60,6 @@ public class VehicleShopUI : MonoBehaviour
 		AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 		VehicleScreen.showThisVehicle = items[current].index;
 		CustomizationManager.openTo = CustomizationManager.State.Vehicles;
-		GameManager.instance.GoToScene(3, true);
+		GameManager.instance.GoToScene(GameManager.GARAGE_SCENE, true);
 	}
 }
