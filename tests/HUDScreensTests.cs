@@ -7,7 +7,7 @@ public class HUDScreensTests : GameTest
 {
 	const string Main = "HUD/TransitionsMenu/Main/";
 
-	// Past the splash to the main menu, with a save written as the issue's: a run done, coins and power-ups.
+	// Past the splash to the main menu, with a save that holds a run done, coins and power-ups.
 	void EnterMain(int coins = 0, int armor = 0)
 	{
 		Directory.CreateDirectory(saveFolder);
