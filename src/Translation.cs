@@ -84,13 +84,13 @@ public static class Translation
 		if (file == null)
 			return;
 
-		foreach (string line in file.text.Split('\n'))
+		foreach (string rawLine in file.text.Split('\n'))
 		{
-			string l = line.TrimEnd('\r');
-			int eq = l.IndexOf('=');
-			if (l.StartsWith("#") || eq <= 0)
+			string line = rawLine.TrimEnd('\r');
+			int eq = line.IndexOf('=');
+			if (line.StartsWith("#") || eq <= 0)
 				continue;
-			table[l.Substring(0, eq).Trim()] = l.Substring(eq + 1).Trim().Replace("\\n", "\n");
+			table[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim().Replace("\\n", "\n");
 		}
 	}
 }
