@@ -40,19 +40,19 @@ public static class PurchasePacks
 
 	static void Add(string json)
 	{
-		foreach (object o in (List<object>)Json.Deserialize(json))
+		foreach (object item in (List<object>)Json.Deserialize(json))
 		{
-			Dictionary<string, object> d = (Dictionary<string, object>)o;
-			string id = (string)d["productID"];
+			Dictionary<string, object> fields = (Dictionary<string, object>)item;
+			string id = (string)fields["productID"];
 			if (GetPackFromPackProductID(id) != null)
 				continue;
 
 			object season;
 			packs.Add(new Pack {
 				productID = id,
-				titleKey = (string)d["title"],
-				productIDs = ((List<object>)d["productIDs"]).ConvertAll(p => (string)p).ToArray(),
-				season = d.TryGetValue("season", out season) ? (string)season : null
+				titleKey = (string)fields["title"],
+				productIDs = ((List<object>)fields["productIDs"]).ConvertAll(p => (string)p).ToArray(),
+				season = fields.TryGetValue("season", out season) ? (string)season : null
 			});
 		}
 	}
