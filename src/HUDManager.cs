@@ -36,12 +36,12 @@ public class HUDManager : MonoBehaviour
 		bool found = false;
 		foreach (Screen screen in System.Enum.GetValues(typeof(Screen)))
 		{
-			GameObject obj = GetScreenObject(screen);
-			if (!obj.activeSelf)
+			GameObject screenObject = GetScreenObject(screen);
+			if (!screenObject.activeSelf)
 				continue;
 			if (found)
 			{
-				obj.SetActive(false);
+				screenObject.SetActive(false);
 				continue;
 			}
 			current = last = screen;
