@@ -12,7 +12,7 @@ using UnityEngine.UI;
 public class DynamicDialog
 {
 	protected Transform root;
-	protected int shown;
+	protected int showCount;
 
 	Text titleText, bodyText;
 	Image icon, iconSdf;
@@ -58,13 +58,13 @@ public class DynamicDialog
 		Open(Translation.Str(popup.head), Translation.Str(popup.body), onResult, 1, infos.Length, buttonActions);
 		closeButton.gameObject.SetActive(true);
 
-		int id = shown;
+		int id = showCount;
 		SetIcon(null, false, Color.white);
 		DraranorMessages.ImageInfo iconInfo = popup.icon;
 		if (iconInfo != null && !string.IsNullOrEmpty(iconInfo.url))
 		{
 			DraranorMessages.imageCache.FetchSprite(iconInfo.url, delegate(Sprite sprite) {
-				if (id == shown) SetIcon(sprite, iconInfo.sdf, iconInfo.color);
+				if (id == showCount) SetIcon(sprite, iconInfo.sdf, iconInfo.color);
 			});
 		}
 
@@ -76,7 +76,7 @@ public class DynamicDialog
 			{
 				SetButtonLabel(button, null);
 				DraranorMessages.imageCache.FetchSprite(image.url, delegate(Sprite sprite) {
-					if (id == shown) SetButtonImage(button, sprite, image.sdf ? image.color : Color.white);
+					if (id == showCount) SetButtonImage(button, sprite, image.sdf ? image.color : Color.white);
 				});
 			}
 			else
@@ -105,7 +105,7 @@ public class DynamicDialog
 
 	void Open(string title, string text, Action<int> onResult, int resultOffset, int buttonCount, Action[] actions)
 	{
-		shown++;
+		showCount++;
 		this.onResult = onResult;
 		this.resultOffset = resultOffset;
 		this.actions = actions;

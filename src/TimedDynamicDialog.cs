@@ -19,13 +19,13 @@ public class TimedDynamicDialog : DynamicDialog
 	public void Show(string title, string text, Sprite iconSprite, bool iconIsSdf, Action<int> onResult, float timeout, params string[] buttonLabels)
 	{
 		Show(title, text, iconSprite, iconIsSdf, onResult, buttonLabels);
-		Global.instance.StartCoroutine(CountDown(shown, timeout));
+		Global.instance.StartCoroutine(CountDown(showCount, timeout));
 	}
 
 	IEnumerator CountDown(int id, float timeLeft)
 	{
 		// Real time, so a slowed or paused game does not stretch the wait.
-		while (id == shown && active)
+		while (id == showCount && active)
 		{
 			timerText.text = Mathf.CeilToInt(timeLeft).ToString();
 			if (timeLeft <= 0)
