@@ -129,7 +129,7 @@ public class BannerSystem : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Removes every banner; callers run it again by hand before filling anew.
+	/// The frame of the last reset; -1 before any.
 	/// </summary>
 	int resetFrame = -1;
 
