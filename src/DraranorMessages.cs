@@ -243,15 +243,15 @@ public static class DraranorMessages
 	static Banner ToBanner(Dictionary<string, object> message)
 	{
 		var banner = new Banner { id = message["id"] as string, template = message["template"] as string, data = Field(message, "data") };
-		foreach (KeyValuePair<string, object> c in Field(message, "colors"))
+		foreach (KeyValuePair<string, object> colorEntry in Field(message, "colors"))
 		{
-			var rgba = (List<object>)c.Value;
-			banner.colors[c.Key] = new Color(System.Convert.ToSingle(rgba[0]), System.Convert.ToSingle(rgba[1]), System.Convert.ToSingle(rgba[2]), System.Convert.ToSingle(rgba[3]));
+			var rgba = (List<object>)colorEntry.Value;
+			banner.colors[colorEntry.Key] = new Color(System.Convert.ToSingle(rgba[0]), System.Convert.ToSingle(rgba[1]), System.Convert.ToSingle(rgba[2]), System.Convert.ToSingle(rgba[3]));
 		}
-		foreach (KeyValuePair<string, object> i in Field(message, "images"))
+		foreach (KeyValuePair<string, object> imageEntry in Field(message, "images"))
 		{
-			var image = (Dictionary<string, object>)i.Value;
-			banner.images[i.Key] = new ImageInfo(image["url"] as string, true.Equals(image.GetValueOrDefault("sdf")));
+			var image = (Dictionary<string, object>)imageEntry.Value;
+			banner.images[imageEntry.Key] = new ImageInfo(image["url"] as string, true.Equals(image.GetValueOrDefault("sdf")));
 		}
 		Dictionary<string, object> action = Field(message, "action");
 		if (action.Count > 0)
