@@ -83,17 +83,17 @@ public class MissionsSystem
 
 	protected static void Load()
 	{
-		SaveData d = File.Exists(SavePath) ? JsonSerializer.Deserialize<SaveData>(File.ReadAllText(SavePath), jsonOptions) : new SaveData();
-		Stats = d.stats;
-		rank = d.rank;
-		completed = d.completed;
+		SaveData data = File.Exists(SavePath) ? JsonSerializer.Deserialize<SaveData>(File.ReadAllText(SavePath), jsonOptions) : new SaveData();
+		Stats = data.stats;
+		rank = data.rank;
+		completed = data.completed;
 	}
 
 	protected static void Save()
 	{
 		Directory.CreateDirectory(Application.persistentDataPath);
-		SaveData d = new SaveData { stats = Stats, rank = rank, completed = completed };
-		File.WriteAllText(SavePath, JsonSerializer.Serialize(d, jsonOptions));
+		SaveData data = new SaveData { stats = Stats, rank = rank, completed = completed };
+		File.WriteAllText(SavePath, JsonSerializer.Serialize(data, jsonOptions));
 	}
 
 	/// <summary>
