@@ -87,7 +87,7 @@ public class CustomizationManager : MonoBehaviour
 	{
 		exiting = true;
 		if (fade)
-			Fader.instance.FadeOut(0.25f, true, () => SceneManager.LoadScene(GameManager.GAME_SCENE));
+			Fader.instance.FadeOut(GameManager.SCENE_FADE_TIME, true, () => SceneManager.LoadScene(GameManager.GAME_SCENE));
 		else
 			SceneManager.LoadScene(GameManager.GAME_SCENE);
 	}

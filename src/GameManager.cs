@@ -11,7 +11,7 @@ public class GameManager : MonoBehaviour
 {
 	public const int GAME_SCENE = 1;
 	public const int GARAGE_SCENE = 3;
-	const float SCENE_FADE_TIME = 0.25f;
+	public const float SCENE_FADE_TIME = 0.25f;
 
 	public static GameManager instance;
 	public static bool gameStarted;
